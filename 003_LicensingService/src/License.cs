@@ -192,7 +192,7 @@ namespace Licensing.Service
                 if(CheckoutResult != 0)
                 {
                     System.Diagnostics.Trace.TraceError(GetErrorMessage(CheckoutResult) ??
-                                                        string.Format(Messages.LMGetFeatureInfoError, feature, version, CheckoutResult));
+                                                        string.Format(Messages.LMGetFeatureInfoError, CheckoutResult, feature, version));
                     return false;
                 }
                 if (info.IsTrialLicense)
@@ -206,7 +206,7 @@ namespace Licensing.Service
                     if (CheckoutResult != 0)
                     {
                         System.Diagnostics.Trace.TraceError(GetErrorMessage(CheckoutResult) ??
-                                                            string.Format(Messages.LMGetFeatureListError, feature, version, CheckoutResult));
+                                                            string.Format(Messages.LMGetFeatureListError, CheckoutResult, feature, version));
                         return false;
                     }
                     for (int i = 0; i < featurecount; i++)
@@ -228,13 +228,13 @@ namespace Licensing.Service
             if (CheckoutResult == 2147484160 || CheckoutResult == 2147484175)
             {
                 System.Diagnostics.Trace.TraceInformation(GetErrorMessage(CheckoutResult) ??
-                                                          string.Format(Messages.LMCheckoutFeatureError, feature, version, CheckoutResult));
+                                                          string.Format(Messages.LMCheckoutFeatureError, CheckoutResult, feature, version));
             }
             else
             {
                 GetErrorMessage(CheckoutResult, out errorCaption, out errorMessage);
                 System.Diagnostics.Trace.TraceError(GetErrorMessage(CheckoutResult) ??
-                                                    string.Format(Messages.LMCheckoutFeatureError, feature, version, CheckoutResult));
+                                                    string.Format(Messages.LMCheckoutFeatureError, CheckoutResult, feature, version));
             }
             return false;
         }

@@ -1,5 +1,5 @@
-using static DriveServices_Definition;
-using DriveTransportTypes;
+using static DriveTransportServices.DriveServices_Definition;
+using static DriveTransportServices.DriveTransportTypes;
 using System.Collections.Generic;
 
 namespace DriveTransportServices.Object_Access

@@ -1,0 +1,27 @@
+using System;
+using System.Linq;
+
+namespace Examples
+{
+    /// <summary>
+    /// One short example per library or hosted part, chosen by the verb in args[0]. Each does the
+    /// caller's or the host's part: it creates the real classes, feeds them its arguments and
+    /// prints the result.
+    /// </summary>
+    internal static class Program
+    {
+        [STAThread]
+        private static int Main(string[] args)
+        {
+            string verb = args.Length > 0 ? args[0] : string.Empty;
+            string[] rest = args.Skip(1).ToArray();
+            switch (verb)
+            {
+                // verbs, one line each
+                default:
+                    Console.Error.WriteLine("usage: Examples.exe <verb> [args]; see README.md for the verbs");
+                    return 2;
+            }
+        }
+    }
+}

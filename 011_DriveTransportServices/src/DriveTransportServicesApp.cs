@@ -57,7 +57,7 @@ namespace DriveTransportServices
             // Writability of the parameter (Never, GatingOff or Always)
             public eMutable mutable;
             // Possible values for list type parameters
-            public byte[] possibleValue;
+            public ushort[] possibleValue;
             // Result of the description request (Desc_OK, Desc_KO, Desc_InvPrm)
             public eGetParamDesc result;
             // true if the value of the parameter can be negative (signed and number type only)
@@ -169,7 +169,7 @@ namespace DriveTransportServices
             /// Svc_DecryptIncst (0x82) themselves, for frames that are too short or whose sizes
             /// disagree. Codes not listed here still cast, as unnamed values.
             /// </summary>
-            Resp_OK = 0, Resp_InvLng, Resp_InvSessId, Resp_InvSvcId, Resp_Unknown,
+            Resp_OK = 0, Resp_InvLng, Resp_InvSessId, Resp_InvSvcId, Resp_Unknown, ResponseOk = Resp_OK,
             Svc_DecryptErr = 0x81, Svc_DecryptIncst
         }
         public enum eSessionResult 
@@ -178,7 +178,7 @@ namespace DriveTransportServices
             /// Cast from the first data byte of session replies. SESSION_OK is 0, which is also
             /// what a result holds when no data byte arrived.
             /// </summary>
-            SESSION_OK = 0, SESSION_FAIL, SESSION_REQID
+            SESSION_OK = 0, SESSION_FAIL, SESSION_REQID, RS_OK = SESSION_OK
         }
         public enum eGetParamDesc
         {
@@ -190,7 +190,7 @@ namespace DriveTransportServices
         }
         public enum eReadWriteObj
         {
-            Obj_OK, Obj_KO, Obj_AccFail, InvObj
+            Obj_OK, Obj_KO, Obj_AccFail, InvObj, RS_OK = Obj_OK
         }
         public enum eReadWriteParam
         {
@@ -198,7 +198,7 @@ namespace DriveTransportServices
         }
         public enum eServiceResult
         {
-            Svc_OK, Svc_InvObjCnt, Svc_InvLng
+            Svc_OK, Svc_InvObjCnt, Svc_InvLng, RS_OK = Svc_OK
         }
         public enum eType
         {
@@ -210,7 +210,7 @@ namespace DriveTransportServices
             /// Cast from the first data byte of service replies, so member order fixes the wire
             /// values: STS_OK is 1 and STS_InProgress is 4.
             /// </summary>
-            STS_RDY, STS_OK, STS_KO, STS_ERROR, STS_InProgress, STS_Busy, STS_NOTEXIST
+            STS_RDY, STS_OK, STS_KO, STS_ERROR, STS_InProgress, STS_Busy, STS_NOTEXIST, RS_Done = STS_OK, RS_InProgress = STS_InProgress
         }
         #endregion
     }

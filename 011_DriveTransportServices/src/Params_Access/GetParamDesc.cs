@@ -87,7 +87,7 @@ namespace DriveTransportServices.Params_Access
                     if (GetParamDesc.basicDataService.ResponseCode == eResponseCode.Resp_OK)
                     {
                         byte[] SpecificDataService = GetParamDesc.SpecificDataService;
-                        if (SpecificDataService.Length >= 2)
+                        if (SpecificDataService != null && SpecificDataService.Length >= 2)
                         {
                             int i = 0;
                             result.serviceResult = (eServiceResult)SpecificDataService[i++];
@@ -146,7 +146,7 @@ namespace DriveTransportServices.Params_Access
                                                     result.responseCode = eResponseCode.Resp_InvLng;
                                                     return result;
                                                 }
-                                                List<byte> possibleValue = new List<byte>();
+                                                List<ushort> possibleValue = new List<ushort>();
                                                 for (int k = 1; k <= 64; ++k)
                                                 {
                                                     byte possible = SpecificDataService[i++];
@@ -158,7 +158,7 @@ namespace DriveTransportServices.Params_Access
                                                             // (k * 8) - l equals (k - 1) * 8 plus the bit
                                                             // position, because l counts down from 8 as the mask
                                                             // moves up from 0x01.
-                                                            possibleValue.Add((byte)((k * 8) - l));
+                                                            possibleValue.Add((ushort)((k * 8) - l));
                                                         }
                                                         tmsk = (byte)(tmsk * 2);
                                                     }
@@ -175,7 +175,7 @@ namespace DriveTransportServices.Params_Access
                                                 }
                                                 tmp.value = Utilities.FromByteTo16(SpecificDataService[i++], SpecificDataService[i++]);
                                                 tmp.defaultValue = Utilities.FromByteTo16(SpecificDataService[i++], SpecificDataService[i++]);
-                                                List<byte> possibleValue1 = new List<byte>();
+                                                List<ushort> possibleValue1 = new List<ushort>();
                                                 for (int k = 1; k <= 64; ++k)
                                                 {
                                                     byte possible = SpecificDataService[i++];
@@ -184,7 +184,7 @@ namespace DriveTransportServices.Params_Access
                                                     {
                                                         if ((possible & tmsk) == tmsk)
                                                         {
-                                                            possibleValue1.Add((byte)((k * 8) - l));
+                                                            possibleValue1.Add((ushort)((k * 8) - l));
                                                         }
                                                         tmsk = (byte)(tmsk * 2);
                                                     }

@@ -50,7 +50,7 @@ namespace DriveTransportServices.Params_Access
                     if (ReadParams_NonCons.basicDataService.ResponseCode == eResponseCode.Resp_OK)
                     {
                         byte[] SpecificDataService = ReadParams_NonCons.SpecificDataService;
-                        if (SpecificDataService.Length >= 2)
+                        if (SpecificDataService != null && SpecificDataService.Length >= 2)
                         {
                             int i = 0;
                             result.serviceResult = (eServiceResult)SpecificDataService[i++];
@@ -108,7 +108,7 @@ namespace DriveTransportServices.Params_Access
                                                     result.responseCode = eResponseCode.Resp_InvLng;
                                                     return result;
                                                 }
-                                                List<byte> bitFlag = new List<byte>();
+                                                List<ushort> bitFlag = new List<ushort>();
                                                 for (int k = 1; k <= 64; ++k)
                                                 {
                                                     byte param1 = SpecificDataService[i++];
@@ -117,7 +117,7 @@ namespace DriveTransportServices.Params_Access
                                                     {
                                                         if ((param1 & tmsk) == tmsk)
                                                         {
-                                                            bitFlag.Add((byte)((k * 8) - l));
+                                                            bitFlag.Add((ushort)((k * 8) - l));
                                                         }
                                                         tmsk = (byte)(tmsk * 2);
                                                     }

@@ -378,7 +378,7 @@ namespace DriveApplication
 
         public bool SetCommandInactive()
         {
-            bool ok = true;
+            bool ok = false;
             byte result = 0;
 
             byte[] encodedRequest = DriveTransportServices.DriveTransportServices.EncodeExecuteServiceInNativeFormat(CommandCode, LockSubCOde, new byte[] { 0x00 }, _sessionId, 0, requester);
@@ -395,7 +395,7 @@ namespace DriveApplication
                     {
                         if (executeServiceResult.specificServiceResult == result)
                         {
-                            ok = false;
+                            ok = true;
                         }
                     }
                 }
@@ -438,7 +438,7 @@ namespace DriveApplication
                 DriveTransportServices.DriveTransportTypes.ExecuteServiceResult executeServiceResult = DriveTransportServices.DriveTransportServices.DecodeExecuteServiceFromNativeFormat(response);
                 if (executeServiceResult.responseCode == DriveTransportTypes.eResponseCode.ResponseOk)
                 {
-                    if (executeServiceResult.serviceStatus == DriveTransportTypes.eServiceStatusResult.RS_InProgress)
+                    if (executeServiceResult.serviceStatus == DriveTransportTypes.eServiceStatusResult.RS_Done)
                     {
                         return executeServiceResult.specificDataSection;
                     }
@@ -473,7 +473,7 @@ namespace DriveApplication
                 DriveTransportServices.DriveTransportTypes.ExecuteServiceResult executeServiceResult = DriveTransportServices.DriveTransportServices.DecodeExecuteServiceFromNativeFormat(response);
                 if (executeServiceResult.responseCode == DriveTransportTypes.eResponseCode.ResponseOk)
                 {
-                    if (executeServiceResult.serviceStatus == DriveTransportTypes.eServiceStatusResult.RS_InProgress)
+                    if (executeServiceResult.serviceStatus == DriveTransportTypes.eServiceStatusResult.RS_Done)
                     {
                         return executeServiceResult.specificDataSection;
                     }
@@ -526,7 +526,7 @@ namespace DriveApplication
                 paramList.Add(paramId);
                 readParameterCount--;
 
-                if (paramList.Count > 48 || readParameterCount == 0)
+                if (paramList.Count == 48 || readParameterCount == 0)
                 {
                     byte[] encodedRequest = DriveTransportServices.DriveTransportServices.EncodeReadParamsnNativeFormat(paramList.ToArray(), _sessionId, 0, requester);
 
@@ -583,7 +583,7 @@ namespace DriveApplication
 
                 writtenParameterCount--;
 
-                if (paramList.Count > 34 || writtenParameterCount == 0)
+                if (paramList.Count == 34 || writtenParameterCount == 0)
                 {
                     UInt16 i = 0;
                     byte[] encodedRequest = DriveTransportServices.DriveTransportServices.EncodeWriteParamsInNativeFormat(paramList, _sessionId, 0, requester);
@@ -599,9 +599,9 @@ namespace DriveApplication
                             {
                                 if (writeParamsServiceResult.serviceResult == DriveTransportTypes.eServiceResult.RS_OK)
                                 {
-                                    foreach (KeyValuePair<UInt16, DriveTransportTypes.WriteParamArgs> pair in paramList)
+                                    foreach (KeyValuePair<UInt16, DriveTransportTypes.WriteParamArgs> param in paramList)
                                     {
-                                        writtenParams.Add(pair.Key, new DriveParam { result = writeParamsServiceResult.paramsResult[i++], type = pair.Value.type });
+                                        writtenParams.Add(param.Key, new DriveParam { result = writeParamsServiceResult.paramsResult[i++], type = param.Value.type });
                                     }
                                 }
                             }
@@ -693,6 +693,7 @@ namespace DriveApplication
             ushort writeObjectCount = (ushort)objectList.Count;
 
             Dictionary<ushort, byte[]> objList = new Dictionary<ushort, byte[]>();
+            List<string> objKeys = new List<string>();
 
             // The Write object service is available for 1 to 5 objectID per frame
             Transaction transaction = new Transaction();
@@ -701,6 +702,7 @@ namespace DriveApplication
                 string obj = pair.Key.Remove(0, 2);
                 ushort objectValue = ushort.Parse(obj, System.Globalization.NumberStyles.HexNumber);
                 objList.Add(objectValue, pair.Value);
+                objKeys.Add(pair.Key);
 
                 writeObjectCount--;
 
@@ -720,7 +722,8 @@ namespace DriveApplication
                             {
                                 if (writeObjectsServiceResult.serviceResult == DriveTransportTypes.eServiceResult.RS_OK)
                                 {
-                                    objectValues.Add(pair.Key, new DriveObject { result = writeObjectsServiceResult.objectResults[0].result });
+                                    for (int k = 0; k < objKeys.Count; k++)
+                                        objectValues.Add(objKeys[k], new DriveObject { result = writeObjectsServiceResult.objectResults[k].result });
                                 }
                                 else
                                 {
@@ -735,6 +738,7 @@ namespace DriveApplication
                     }
 
                     objList.Clear();
+                    objKeys.Clear();
                 }
             }
 

@@ -339,6 +339,19 @@ namespace DriveApplication
         #endregion
 
         #region Form events
+        protected override void OnHandleDestroyed(EventArgs e)
+        {
+            // The polling thread posts its updates to this handle: it stops before the handle
+            // goes away.
+            if (m_msMonitorThread != null)
+            {
+                m_msMonitorThread.Abort();
+                m_msMonitorThread.Join(1000);
+                m_msMonitorThread = null;
+            }
+            base.OnHandleDestroyed(e);
+        }
+
         private void buttonStop_Click(object sender, EventArgs e)
         {
             if (m_msMonitorThread != null)

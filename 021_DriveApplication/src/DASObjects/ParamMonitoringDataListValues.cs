@@ -81,6 +81,7 @@ namespace DriveApplication.DASObjects
                                 MSMonitorDataNum16 paramMonitoringDataNum16 = Structure.DeserializeStruct<MSMonitorDataNum16>(dataBuffer, position);
                                 position += Marshal.SizeOf(typeof(MSMonitorDataNum16));
                                 paramMonitoringDataRespLocObj.m_value = Convert.ToString(paramMonitoringDataNum16.value);
+                                paramMonitoringDataRespLocObj.m_valueDot = paramMonitoringDataNum16.valueDot;
                                 nbUnitToAnalyse = paramMonitoringDataNum16.valueUnitSize;
                                 retLoc &= true;
                                 break;
@@ -89,6 +90,7 @@ namespace DriveApplication.DASObjects
                                 MSMonitorDataNum32 paramMonitoringDataNum32 = Structure.DeserializeStruct<MSMonitorDataNum32>(dataBuffer, position);
                                 position += Marshal.SizeOf(typeof(MSMonitorDataNum32));
                                 paramMonitoringDataRespLocObj.m_value = Convert.ToString(paramMonitoringDataNum32.value);
+                                paramMonitoringDataRespLocObj.m_valueDot = paramMonitoringDataNum32.valueDot;
                                 nbUnitToAnalyse = paramMonitoringDataNum32.valueUnitSize;
                                 retLoc &= true;
                                 break;

@@ -37,6 +37,8 @@ namespace ModbusProtocol.ModbusManager
                 // A null value is ignored and the current port is kept.
                 if (value != null)
                 {
+                    if (comPort != null)
+                        comPort.onDataReceived -= this.OnNewDataReceived;
                     comPort = value;
                     comPort.onDataReceived += this.OnNewDataReceived;
                 }

@@ -1,0 +1,39 @@
+// Stand-in for the licence server client library (FlxDotNetClient), transport side. The licence
+// server is not available: the channel connects to nothing (the URL is only kept) and every
+// message gets no answer, so SendBinaryMessage always returns a null response.
+using System;
+
+namespace FlxDotNetClient
+{
+    public interface IComm : IDisposable
+    {
+        void SendBinaryMessage(byte[] request, out byte[] response);
+    }
+
+    public static class CommFactory
+    {
+        public static IComm Create(string serverUrl)
+        {
+            return new UnansweredComm(serverUrl);
+        }
+
+        private sealed class UnansweredComm : IComm
+        {
+            private readonly string serverUrl;
+
+            public UnansweredComm(string serverUrl)
+            {
+                this.serverUrl = serverUrl;
+            }
+
+            public void SendBinaryMessage(byte[] request, out byte[] response)
+            {
+                response = null;
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+    }
+}

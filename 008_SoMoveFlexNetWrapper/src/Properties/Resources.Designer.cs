@@ -57,6 +57,15 @@ namespace SoMoveFlexNetWrapper.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to No licence seat is left for this activation id: the feature count is insufficient.
+        /// </summary>
+        public static string FLX_MS_CODE_FEATURE_COUNT_INSUFFICIENT {
+            get {
+                return ResourceManager.GetString("FLX_MS_CODE_FEATURE_COUNT_INSUFFICIENT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to 85%.
         /// </summary>
         public static string Progress_Text_EightyFive_Percent {
@@ -125,6 +134,33 @@ namespace SoMoveFlexNetWrapper.Properties {
         public static string Progress_Text_TwentyFive_Percent {
             get {
                 return ResourceManager.GetString("Progress_Text_TwentyFive_Percent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0}: code {1} ({2}) {3}.
+        /// </summary>
+        public static string Status_Detail_Format {
+            get {
+                return ResourceManager.GetString("Status_Detail_Format", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The activation id was already activated for this device; the earlier activation is kept.
+        /// </summary>
+        public static string Status_IdempotentActivationDetected {
+            get {
+                return ResourceManager.GetString("Status_IdempotentActivationDetected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The licence server returned no status entries.
+        /// </summary>
+        public static string Status_NoEntriesReturned {
+            get {
+                return ResourceManager.GetString("Status_NoEntriesReturned", resourceCulture);
             }
         }
     }

@@ -9,9 +9,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using SoMoveFlexNetWrapper.Contracts.Capability;
-using SoMoveFlexNetWrapper.Contracts.Common;
 using SoMoveFlexNetWrapper.Contracts.Environment;
-using SoMoveFlexNetWrapper.Helpers.FlexNet;
 using SoMoveFlexNetWrapper.Models.Capability;
 using SoMoveFlexNetWrapper.Models.Common;
 using SoMoveFlexNetWrapper.Models.Environment;
@@ -481,7 +479,7 @@ namespace SoMoveFlexNetWrapper.Services.Capability
             // records which was used.
             result.DeviceId = hasResponseDeviceId ? responseDeviceId : fallbackDeviceId;
             result.DeviceIdSource = hasResponseDeviceId
-                ? DeviceIdResolutionSource.CapabilityResponse
+                ? DeviceIdResolutionSource.CapabilityResponseHostIds
                 : DeviceIdResolutionSource.RequestFallback;
 
             var deviceIdDebugKey = hasResponseDeviceId

@@ -105,7 +105,7 @@ namespace SoMoveFlexNetWrapper.Services.Environment
             // for.
             var folderName = "prod";
 
-            if (environment == FlexNetEnvironment.UAT)
+            if (environment == FlexNetEnvironment.Uat)
             {
                 folderName = "uat";
             }

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using SoMoveFlexNetWrapper.Contracts.Environment;
 using SoMoveFlexNetWrapper.Contracts.Provisioning;
 using SoMoveFlexNetWrapper.Models.Environment;
-using CalnoLio.SecretHolder;
 
 namespace SoMoveFlexNetWrapper.Services.Provisioning
 {

@@ -140,7 +140,7 @@ namespace SoMoveFlexNetWrapper.Services.Security
                     lines.Add(string.Format("    Valid from {0:yyyy-MM-dd} to {1:yyyy-MM-dd}", certificate.NotBefore, certificate.NotAfter));
                 }
 
-                diagnostics = string.Join(Environment.NewLine, lines);
+                diagnostics = string.Join(System.Environment.NewLine, lines);
             }
             catch (Exception ex)
             {

@@ -168,7 +168,7 @@ namespace SoMoveFlexNetWrapper.Services.Security
                 diagnosticLines.Add(
                     BuildMissingThumbprintsSummary(missingThumbprints));
 
-                diagnostics = string.Join(Environment.NewLine, diagnosticLines);
+                diagnostics = string.Join(System.Environment.NewLine, diagnosticLines);
             }
             catch (Exception exception)
             {

@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using FlxDotNetClient;
 using RENLAVO.CertificateManager.PersistenceManagement;
@@ -143,6 +144,18 @@ namespace Security.Tests
             Assert.Equal(CapabilityRequestOutcome.Failed, result.Outcome);
             Assert.Equal("The licence server returned an empty capability response.", result.ErrorMessage);
             Assert.Equal(new[] { 10, 25, 40, 55 }, progress.Percents);
+        }
+
+        [Fact]
+        public async Task RequestCapability_ReportsACancelledRequestAsCancelled()
+        {
+            var wrapper = new Wrapper(Options(OpenStore(), null));
+
+            CapabilityRequestResult result = await wrapper.RequestCapabilityAsync(
+                new CapabilityRequestDetails { DeviceId = DeviceId, LicenseActivationId = ActivationId }, null, new CancellationToken(true));
+
+            Assert.Equal(CapabilityRequestOutcome.Failed, result.Outcome);
+            Assert.Equal("Capability request was cancelled.", result.ErrorMessage);
         }
 
         [Theory]

@@ -101,7 +101,7 @@ namespace SoMoveFlexNetWrapper.Services.Capability
 
                 if (cancellationToken.IsCancellationRequested)
                 {
-                    return BuildCapabilityFailureResultFromMessage(GetResourceText("Error_CapabilityRequestRequired"));
+                    return BuildCapabilityFailureResultFromMessage("Capability request was cancelled.");
                 }
 
                 // If the token is already cancelled when Task.Run is called, the returned task is

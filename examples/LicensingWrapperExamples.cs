@@ -85,6 +85,9 @@ namespace Examples
                         {
                             Console.WriteLine("  " + message);
                         }
+
+                        // The wrapper removes the snapshot only after a successful repackage.
+                        File.Delete(validation.ValidatedArtifact.SnapshotZipFilePath);
                     }
 
                     var capabilityRequest = new CapabilityRequestDetails { DeviceId = args[1], LicenseActivationId = args[2], Environment = environment };

@@ -59,9 +59,9 @@ namespace ModbusHelper
                     iOffset = 9;
                     DateAndTimeInfo.Minutes = m_RxData[iOffset];
                     iOffset = 10;
-                    // The two bytes are summed and divided by 60, reversing the factor of 60 used
-                    // on write; 120 and 0 give 2, and the integer division drops remainders.
-                    var seconds = (m_RxData[iOffset] + m_RxData[iOffset + 1])/60;
+                    // The two bytes form a big-endian word divided by 60, reversing the factor of
+                    // 60 used on write; 01 2C gives 5, and the integer division drops remainders.
+                    var seconds = ((m_RxData[iOffset] << 8) | m_RxData[iOffset + 1])/60;
                     DateAndTimeInfo.Seconds = seconds;
                     m_Result = EResult.E_OK;
                     // Any failure while building the strings is swallowed inside, so E_OK still

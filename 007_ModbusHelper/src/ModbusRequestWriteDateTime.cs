@@ -8,7 +8,8 @@ namespace ModbusHelper
     /// </summary>
     public class ModbusRequestWriteDateTime : ModbusRequest
     {
-        private byte _year, _month, _day, _hour, _min, _seconds;
+        private byte _year, _month, _day, _hour, _min;
+        private ushort _seconds;
 
         public DriveDateTime DateAndTimeInfo { get; private set; }
 
@@ -25,10 +26,10 @@ namespace ModbusHelper
             _day = (byte)day;
             _hour = (byte)hour;
             _min = (byte)min;
-            // Seconds are scaled by 60 before truncation: 4 becomes 240, but 5 gives 300, which is
-            // sent as 44.
+            // Seconds are scaled by 60 and sent as the big-endian word the read reply carries: 5
+            // becomes 300, sent as 01 2C.
             int deviceSeconds = seconds * 60;
-            _seconds = (byte)deviceSeconds;
+            _seconds = (ushort)deviceSeconds;
             DateAndTimeInfo = new DriveDateTime();
             // DateAndTimeInfo gets the unscaled values passed by the caller.
             DateAndTimeInfo.UpdateDataTimeValues(year, month, day, hour, min, seconds);
@@ -67,7 +68,7 @@ namespace ModbusHelper
                           _day,//Day
                           _hour,//Hour
                           _min,//min
-                          _seconds,//seconds
+                          (byte)(_seconds >> 8), (byte)_seconds,//seconds
                         };
             m_TxData.AddRange(bArr);
             return m_TxData;

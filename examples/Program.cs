@@ -19,6 +19,7 @@ namespace Examples
             {
                 // verbs, one line each
                 case "mb": return ModbusHelperExamples.Run(rest);
+                case "proxy": return ModbusProxyExamples.Run(rest);
                 default:
                     Console.Error.WriteLine("usage: Examples.exe <verb> [args]; see README.md for the verbs");
                     return 2;

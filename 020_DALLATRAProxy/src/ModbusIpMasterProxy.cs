@@ -42,8 +42,8 @@ namespace DALLATRA.Proxy
         private byte _slaveAddress;
         private int _timeout;
         /// <summary>
-        /// ConnectionReset forces the socket and master to be rebuilt on the next Connect.
-        /// NotConnected alone does not.
+        /// NotConnected, which a request sets when it finds the link lost, forces the socket and
+        /// master to be rebuilt on the next Connect.
         /// </summary>
         private ConnectionState _connectionState;
         /// <summary>
@@ -831,15 +831,14 @@ namespace DALLATRA.Proxy
         #region Private Methods
 
         /// <summary>
-        /// Checks run in order: a flagged reset, a different IP address, then a different port.
-        /// With no stored address (first use or after a reset) only the port is compared, against
-        /// 502. For example, a first Connect to port 5020 calls ResetConnection on an empty proxy,
-        /// which only restores defaults.
+        /// Checks run in order: a lost link, a different IP address, then a different port.
+        /// A first Connect, or one after Close or a failed connect, also finds NotConnected and
+        /// calls ResetConnection on an empty proxy, which only restores defaults.
         /// </summary>
         private bool ResetConnectionRequired(IPAddress ipAddress, int port)
         {
-            // ConnectionReset
-            if (_connectionState == ConnectionState.ConnectionReset)
+            // Link lost (or not made)
+            if (_connectionState == ConnectionState.NotConnected)
             {
                 return true;
             }

@@ -50,7 +50,7 @@ namespace FileManager.FileManagerRemote.RemoteClient
             (UInt16 u16VProt, UInt16 u16MaxDatSz, short s16TO, UInt16 u16RequesterId, ClientEndTime_Elapsed callback)
             : base(u16VProt, u16MaxDatSz, s16TO, u16RequesterId)
         {
-            fileManager = FileManager.Manager.FileManager.GetLocalProvider();
+            fileManager = global::FileManager.Manager.FileManager.GetLocalProvider();
 
             clientTimer = new System.Timers.Timer();
             clientTimer.Interval = 10000;

@@ -63,7 +63,7 @@ namespace FileManager.FileManagerRemote.RemoteClient
 
                 isResultOk = true;
 
-                if (fmp_message.u16MessageDataSize > 0 && fmp_message.tu08MessageData != null)
+                if (fmp_message.tu08MessageData != null)
                 {
                     if (fmp_message.tu08MessageData.Length != fmp_message.u16MessageDataSize)
                     {
@@ -98,6 +98,9 @@ namespace FileManager.FileManagerRemote.RemoteClient
 
                                 if (isSameSeqNum)
                                 {
+                                    callingClient.curTrans.u16TransRes = (ushort)CmdResultCode.CMD_NO_ERR;
+                                    callingClient.curTrans.tu08Data = null;
+                                    callingClient.curTrans.u16DataSize = 0;
                                     if (dicoFMPServices.ContainsKey(fmp_message.fmp_header.u08Code))
                                         dicoFMPServices[fmp_message.fmp_header.u08Code]
                                             .Invoke(callingClient, fmp_message);

@@ -47,7 +47,7 @@ namespace FileManager.FileManagerRemote.RemoteClient
                     default:
                         client.curTrans.u16TransRes = (ushort)CmdResultCode.CMD_ILLEGAL_CMD;
                         client.curTrans.isTransOK = false;
-                        break;
+                        return client.curTrans.isTransOK;
                 }
 
                 if (newEntry.hEntry != null)
@@ -193,6 +193,7 @@ namespace FileManager.FileManagerRemote.RemoteClient
                                 if (Entry.isFileEntry)
                                 {
                                     Entry.u32EntryIndex = (uint)_fm_Redirector.FileTell(Entry.hEntry);
+                                    _objBuffToWrite = new byte[0];
                                 }
                                 else
                                 {
@@ -205,6 +206,7 @@ namespace FileManager.FileManagerRemote.RemoteClient
                                 client.curTrans.isTransOK = false;
                                 break;
                         }
+                        client.thEntry[fmp_Message.fmp_header.EID] = Entry;
 
                         if (_objBuffToWrite is byte[] buffToWrite)
                         {
@@ -294,7 +296,8 @@ namespace FileManager.FileManagerRemote.RemoteClient
                             client.curTrans.isTransOK = false;
                         }
 
-                        client.curTrans.isTransOK = ProtocolSerializer.EncodeWriteRspMessageData(
+                        client.thEntry[fmp_Message.fmp_header.EID] = Entry;
+                        client.curTrans.isTransOK &= ProtocolSerializer.EncodeWriteRspMessageData(
                                                                             Entry.u32EntryIndex,
                                                                             byteWrited,
                                                                             ref client.curTrans.tu08Data);
@@ -371,8 +374,8 @@ namespace FileManager.FileManagerRemote.RemoteClient
                             case (byte)StatutsSubCode.SUB_CODE_EOF:
                                 client.curTrans.u16TransRes = _fm_Redirector.FileEOF(
                                                                         Entry.hEntry) ? 
-                                                               (ushort)CmdResultCode.CMD_NO_ERR : 
-                                                               (ushort)CmdResultCode.EOF_REACH_OUT_OF_RANGE;
+                                                               (ushort)CmdResultCode.EOF_REACH_OUT_OF_RANGE : 
+                                                               (ushort)CmdResultCode.CMD_NO_ERR;
                                 break;
                             case (byte)StatutsSubCode.SUB_CODE_ERROR:
                                 client.curTrans.u16TransRes = (ushort)_fm_Redirector.FileError(Entry.hEntry);

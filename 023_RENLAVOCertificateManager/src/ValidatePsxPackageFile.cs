@@ -34,9 +34,14 @@ namespace RENLAVO.CertificateManager
             if (!string.IsNullOrEmpty(_KeyXml))
             {
                 // This replaces the 2048-bit key generated at construction with the stored one,
-                // and _Key then refers to the same object.
-                _RsaAlg.FromXmlString(_KeyXml);
-                _Key = _RsaAlg;
+                // and _Key then refers to the same object. Key text that is not valid key XML
+                // leaves no key.
+                try
+                {
+                    _RsaAlg.FromXmlString(_KeyXml);
+                    _Key = _RsaAlg;
+                }
+                catch (Exception) { }
             }
         }
 

@@ -18,6 +18,11 @@ namespace Examples
             switch (verb)
             {
                 // verbs, one line each
+                case "fwcheck": return SignatureExamples.FwCheck(rest);
+                case "fwcerts": return SignatureExamples.FwCerts(rest);
+                case "fwsig": return SignatureExamples.FwSig(rest);
+                case "psx-sign": return SignatureExamples.PsxSign(rest);
+                case "psx-verify": return SignatureExamples.PsxVerify(rest);
                 default:
                     Console.Error.WriteLine("usage: Examples.exe <verb> [args]; see README.md for the verbs");
                     return 2;

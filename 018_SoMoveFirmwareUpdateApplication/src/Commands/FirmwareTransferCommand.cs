@@ -1,7 +1,4 @@
-using ATV.ATVFirmwareUpdate_Interface;
-using ExternalApplicationCommon.Model;
-using ExternalApplicationCommon.ViewModel;
-using ExternalApplicationCommon.Views;
+using static ATV.ATVFirmwareUpdate_Interface;
 using SoMove.FirmwareUpdateApplication.Model;
 using SoMove.FirmwareUpdateApplication.Properties;
 using SoMove.FirmwareUpdateApplication.ViewModel;

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using ATV.ATVFirmwareUpdate_Interface;
+using static ATV.ATVFirmwareUpdate_Interface;
 
 namespace SoMove.FirmwareUpdateApplication.Model {
 	public class FirmwareSummaryModel : INotifyPropertyChanged {

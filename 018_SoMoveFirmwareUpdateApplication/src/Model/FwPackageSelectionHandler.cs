@@ -1,4 +1,4 @@
-using ATV.ATVFirmwareUpdate_Interface;
+using static ATV.ATVFirmwareUpdate_Interface;
 using SoMove.FirmwareUpdateApplication.Commands;
 using SoMove.FirmwareUpdateApplication.Model;
 using SoMove.FirmwareUpdateApplication.Properties;

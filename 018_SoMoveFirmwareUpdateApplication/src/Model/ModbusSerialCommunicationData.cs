@@ -1,4 +1,4 @@
-using ATV.ATVFirmwareUpdate_Interface;
+using static ATV.ATVFirmwareUpdate_Interface;
 
 namespace SoMove.FirmwareUpdateApplication.Model {
 	/// <summary>

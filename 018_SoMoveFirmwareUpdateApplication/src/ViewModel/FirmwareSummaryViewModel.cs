@@ -213,9 +213,9 @@ namespace SoMove.FirmwareUpdateApplication.ViewModel
                 firmwareVersion != Resources.NullOrEmpty &&
                 driveVersion != firmwareVersion)
             {
-                // Each match is a run of digits with at most one dot, so "1.2.3" yields "1.2"
-                // first and "3" on the next match.
-                const string pattern = @"\d+[.]{0,1}\d*";
+                // Each match is one run of digits, so "2.10" yields 2 first and 10 on the next
+                // match, and every part compares as a whole number.
+                const string pattern = @"\d+";
                 Regex regex = new Regex(pattern);
 
                 Match driveInfo = regex.Match(driveVersion);
@@ -226,26 +226,21 @@ namespace SoMove.FirmwareUpdateApplication.ViewModel
                 double.TryParse(driveInfo.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double driveInfoValue);
                 double.TryParse(firmwareInfo.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double firmwareInfoValue);
 
-                // The second numeric group is read only when the first groups are equal. For
-                // example, "1.2.3" against "1.2.5" gives 1.2 = 1.2, then 3 < 5, so the result is
-                // Upgrade.
-                if (driveInfoValue == firmwareInfoValue)
+                // The next numeric part is read only while the parts so far are equal. For
+                // example, "2.10" against "2.9" gives 2 = 2, then 10 > 9, so the result is
+                // Downgrade.
+                while (driveInfoValue == firmwareInfoValue && (driveInfo.Success || firmwareInfo.Success))
                 {
                     driveInfo = driveInfo.NextMatch();
                     firmwareInfo = firmwareInfo.NextMatch();
-                    double.TryParse(driveInfo.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double firstVersion);
-                    double.TryParse(firmwareInfo.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double secondVersion);
-                    // Only a strictly greater device value gives Downgrade. Equal second groups,
-                    // or no second group at all, end as Upgrade because the full strings already
-                    // differed.
-                    firmwareCompatibilityStatus = firstVersion > secondVersion ? FirmwareCompatibility.Downgrade : FirmwareCompatibility.Upgrade;
+                    double.TryParse(driveInfo.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out driveInfoValue);
+                    double.TryParse(firmwareInfo.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out firmwareInfoValue);
                 }
-                else
-                {
-                    // A device value above the package value means applying the package would move
-                    // the device down.
-                    firmwareCompatibilityStatus = driveInfoValue > firmwareInfoValue ? FirmwareCompatibility.Downgrade : FirmwareCompatibility.Upgrade;
-                }
+
+                // A device value above the package value means applying the package would move
+                // the device down. Only a strictly greater device value gives Downgrade; equal
+                // parts all through end as Upgrade because the full strings already differed.
+                firmwareCompatibilityStatus = driveInfoValue > firmwareInfoValue ? FirmwareCompatibility.Downgrade : FirmwareCompatibility.Upgrade;
             }
 
             return firmwareCompatibilityStatus;

@@ -1,6 +1,5 @@
 using ATV;
 using SoMove.FirmwareUpdateApplication.Commands;
-using SoMove.FirmwareUpdateApplication.Interfaces;
 using SoMove.FirmwareUpdateApplication.Model;
 using SoMove.FirmwareUpdateApplication.Properties;
 using System;
@@ -12,7 +11,6 @@ using System.Windows.Forms;
 using System.Windows.Input;
 using SoMove.FirmwareUpdateApplication.Handlers;
 using ExternalApplicationModel;
-using ExternalApplicationCommon;
 using static ExternalApplicationModel.CommonCommunicationModel;
 
 namespace SoMove.FirmwareUpdateApplication.ViewModel

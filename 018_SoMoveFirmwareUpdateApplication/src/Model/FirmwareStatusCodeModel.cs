@@ -5,14 +5,14 @@ using System.Reflection;
 namespace SoMove.FirmwareUpdateApplication.Model {
 	public static class FirmwareStatusCodeModel {
 		/// <summary>
-		/// Members without a Description attribute fall back to the fixed "no status code" text
-		/// instead of their own name.
+		/// Values with no member, or members without a Description attribute, fall back to the
+		/// fixed "no status code" text instead of their own name.
 		/// </summary>
 		public static string GetEnumDescription(this Enum enumValue)
 		{
 			return enumValue.GetType()
 				.GetField(enumValue.ToString())
-				.GetCustomAttribute(typeof(DescriptionAttribute)) is DescriptionAttribute attribute ? attribute.Description : "Transfer Failed - No status code found.";
+				?.GetCustomAttribute(typeof(DescriptionAttribute)) is DescriptionAttribute attribute ? attribute.Description : "Transfer Failed - No status code found.";
 		}
 
 		/// <summary>

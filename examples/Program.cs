@@ -26,6 +26,7 @@ namespace Examples
                 case "fwsig": return SignatureExamples.FwSig(rest);
                 case "psx-sign": return SignatureExamples.PsxSign(rest);
                 case "psx-verify": return SignatureExamples.PsxVerify(rest);
+                case "companion": return CompanionExamples.Companion(rest);
                 default:
                     Console.Error.WriteLine("usage: Examples.exe <verb> [args]; see README.md for the verbs");
                     return 2;

@@ -4,7 +4,9 @@
 // Served: ReadObjects (4) and WriteObjects (5) on Objects (object 0x0301 / 0x0302: the IP
 // settings of interface 1 / 2, 13 bytes: mode, address, mask, gateway), and ExecuteService (11)
 // with service 4/3 (locate: counts in LocateCount). A service is added with one "case" line in
-// DriveService; an unknown service gets response code 3 (invalid service id).
+// DriveService; an unknown service gets response code 3 (invalid service id). The services of a
+// drive application (sessions, parameters, service status, the other executed services, object
+// 0x2300) are in DriveStandIn.DriveApplication.cs.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -22,6 +24,7 @@ namespace StandIn
         {
             Objects[IpSettingsObject + 1] = new byte[] { 0, 127, 0, 0, 1, 255, 0, 0, 0, 0, 0, 0, 0 };
             Objects[IpSettingsObject + 2] = new byte[13];
+            InitDriveApplication();
         }
 
         /// <summary>FC 51: checks the header and dispatches on the service id, one line each.</summary>
@@ -36,11 +39,23 @@ namespace StandIn
             {
                 return DriveServiceReply(pdu, RespInvLng, null);
             }
+            if (!SessionAlive(pdu[4]))
+            {
+                return DriveServiceReply(pdu, RespInvSessId, null);
+            }
             switch (pdu[1])
             {
+                case 1: return DriveServiceReply(pdu, RespOk, ReadParams(data));
+                case 2: return DriveServiceReply(pdu, RespOk, WriteParams(data));
+                case 3: return DriveServiceReply(pdu, RespOk, ParamDescriptions(data));
                 case 4: return DriveServiceReply(pdu, RespOk, ReadObjects(data));
                 case 5: return DriveServiceReply(pdu, RespOk, WriteObjects(data));
+                case 7: return DriveServiceReply(pdu, RespOk, OpenSession(pdu, data));
+                case 8: return CloseSession(pdu);
+                case 9: return DriveServiceReply(pdu, RespOk, null);
+                case 10: return DriveServiceReply(pdu, RespOk, SessionInfo(pdu[4]));
                 case 11: return DriveServiceReply(pdu, RespOk, ExecuteService(data));
+                case 12: return DriveServiceReply(pdu, RespOk, ServiceStatus(data));
                 default: return DriveServiceReply(pdu, RespInvSvcId, null);
             }
         }
@@ -109,7 +124,7 @@ namespace StandIn
                 LocateCount++;
                 return new byte[] { StsOk, 0, 0, 0 };
             }
-            return new byte[] { StsNotExist };
+            return ApplicationService(data) ?? new byte[] { StsNotExist };
         }
     }
 }

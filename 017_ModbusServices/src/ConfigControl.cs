@@ -34,6 +34,8 @@ namespace ModbusServices
 
         private bool m_cp2102NEnabled = false;
         private CP2102NMode m_cp2102NMode = CP2102NMode.Unknown;
+        // The mode of each item of the mode combo; the enum names no "Firmware Advanced Keypad".
+        private static readonly CP2102NMode[] cp2102NModeOfItem = { CP2102NMode.UnpoweredModbus, CP2102NMode.PoweredModbus, CP2102NMode.FirmwareBasic, CP2102NMode.Wscope5V, CP2102NMode.Wscope3_3V, CP2102NMode.Unknown };
         private List<string> m_cp2102NPorts = new List<string>();
         private Font regularFont = null;
         private Font boldFont = null;
@@ -134,7 +136,7 @@ namespace ModbusServices
              // Each CheckedChanged handler runs whether its button was checked or unchecked and
              // rewrites all three fonts, so the fonts are set again after the Checked changes to
              // match the stored protocol.
-             if (m_config.Protocol == CommunicationPorts.PortDefinition.PortType.Modbus.ToString())
+             if (m_config.Protocol == CommunicationPorts.PortDefinition.PortType.SERIAL.ToString())
             {
                 ipv4RadioButton.Checked = false;
                 mdbRadioButton.Checked = true;
@@ -143,7 +145,7 @@ namespace ModbusServices
                 mdbRadioButton.Font = boldFont;
                 ipv6RadioButton.Font = regularFont; 
             }
-             else if (m_config.Protocol == CommunicationPorts.PortDefinition.PortType.ModbusIPv6.ToString())
+             else if (m_config.Protocol == CommunicationPorts.PortDefinition.PortType.IPV6.ToString())
             {
                 mdbRadioButton.Checked = false;
                 ipv4RadioButton.Checked = false;
@@ -215,7 +217,7 @@ namespace ModbusServices
 
                 if (mdbRadioButton.Checked)
                 {
-                    m_config.Protocol = CommunicationPorts.PortDefinition.PortType.Modbus.ToString();
+                    m_config.Protocol = CommunicationPorts.PortDefinition.PortType.SERIAL.ToString();
                     ComModule.SetActiveComm(m_config.Protocol);                    
                 }
                 else if (ipv4RadioButton.Checked)
@@ -225,11 +227,11 @@ namespace ModbusServices
                 }
                 else
                 {
-                    m_config.Protocol = CommunicationPorts.PortDefinition.PortType.ModbusIPv6.ToString();
+                    m_config.Protocol = CommunicationPorts.PortDefinition.PortType.IPV6.ToString();
                     ComModule.SetActiveComm(m_config.Protocol);
                 }
-                // The mode combo's index is cast straight to CP2102NMode.
-                m_cp2102NMode = (CP2102NMode)comboBoxCP2102NMode.SelectedIndex;
+                // The mode combo's items are not in the enum's order.
+                m_cp2102NMode = cp2102NModeOfItem[comboBoxCP2102NMode.SelectedIndex];
                 res = DialogResult.OK;
             }
             return res;

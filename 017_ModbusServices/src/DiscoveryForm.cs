@@ -168,7 +168,7 @@ namespace ModbusServices
                         {
                             // TryParse writes 0 when parsing fails, so an unparsable reply gives
                             // status 0, not -1.
-                            Int16.TryParse((string)dataReceived[0], out drvInfoRequested);
+                            Int16.TryParse((string)dataReceived[0], System.Globalization.NumberStyles.HexNumber, null, out drvInfoRequested);
                             discoveredDevice.DriveHMIS = (DiscoveredDevice.DriveHMISEnum)drvInfoRequested;
                         }
                     }
@@ -592,6 +592,8 @@ namespace ModbusServices
             // imageListStatus
             // 
             this.imageListStatus.ImageStream = ((ImageListStreamer)(resources.GetObject("imageListStatus.ImageStream")));
+            // The resources hold no image stream: five blank images stand in for the status icons.
+            this.imageListStatus.Images.AddRange(new Image[] { new Bitmap(16, 16), new Bitmap(16, 16), new Bitmap(16, 16), new Bitmap(16, 16), new Bitmap(16, 16) });
             this.imageListStatus.TransparentColor = Color.Transparent;
             this.imageListStatus.Images.SetKeyName(0, "Fault");
             this.imageListStatus.Images.SetKeyName(1, "Warning");

@@ -16,7 +16,7 @@ namespace ModbusServices.MultiPort
 
         /// <summary>
         /// Incremented on each successful connect. Decremented on disconnect only for devices whose
-        /// state was neither ConnectError nor Disconnected.
+        /// state was neither ConnectError nor NotOpen.
         /// </summary>
         private int connectedDeviceCount;
 
@@ -204,7 +204,7 @@ namespace ModbusServices.MultiPort
                 // State is read before disconnecting, so the counter drops only for devices that
                 // had been counted as connected.
                 bool connected = false;
-                if ((manager.deviceStates[i] != portState.ConnectError) && (manager.deviceStates[i] != portState.Disconnected))
+                if ((manager.deviceStates[i] != portState.ConnectError) && (manager.deviceStates[i] != portState.NotOpen))
                     connected = true;
                 if (manager.disconnectdevice(i))
                 {

@@ -70,6 +70,9 @@ namespace MultiPort
             deviceStates = new List<portState>();
 
             modbusManager = modbusFactory.ModbusManagerFactory(false);
+            // Address 0 sends the keypad requests through the polling server, which hands each
+            // one to the keypad of its port when that keypad polls.
+            modbusManager.ModbusLocalClient.ModbusAddress = 0;
             portCount = 0;
             // Start with no registered local file systems so that the first added port maps to
             // "Keypad0:\\".
@@ -302,7 +305,7 @@ namespace MultiPort
                 if (serialPortManagerList[portNumber].ClosePort())
                 {
                     // threadList stays null until the first TransfertDataToDevices call.
-                    if (threadList!=null&& portNumber < threadList.Count)
+                    if (threadList!=null&& threadList.ContainsKey(portNumber))
                     {
                         threadList[portNumber].Abort();
                     }
@@ -448,12 +451,12 @@ namespace MultiPort
             onNewMsg.Invoke(deviceId, msg, state);
         }
 
-        private List<Thread> threadList ;
+        private Dictionary<int, Thread> threadList ;
         //download data into flash for N device
         public void TransfertDataToDevices(List<byte[]> data, List<string> files)
         {
             // Each call replaces the previous list of download threads.
-            threadList = new List<Thread>();
+            threadList = new Dictionary<int, Thread>();
             
             // One thread is started per device not in NotOpen or ConnectError. All threads share
             // the same data and files lists.
@@ -472,12 +475,12 @@ namespace MultiPort
                 ThreadStart ts = delegate { tranferDataToOneDevice(localI, data, files); };
                 Thread downloadThread = new Thread(ts);
                 downloadThread.Start();
-                threadList.Add(downloadThread);
+                threadList.Add(localI, downloadThread);
 
             }
             
             // The caller is blocked until every device thread has ended.
-            foreach (Thread th in threadList)
+            foreach (Thread th in threadList.Values)
             {
                 th.Join();
             }

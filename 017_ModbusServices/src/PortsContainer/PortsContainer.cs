@@ -186,8 +186,8 @@ namespace ModbusServices.PortsContainer
             this.toolStripMenuNetBDR.Tag = (ushort)TBRAddress;
             this.toolStripComboBoxKPD.Tag = (ushort)TBR2Address;
             this.toolStripMenuKpdBDR.Tag = (ushort)TBR2Address;
-            if (this.tabControl1.SelectedTab != null && this.tabControl1.SelectedTab.Name != null)
-                ComModule.ComComponent.m_protocol = this.tabControl1.SelectedTab.Name.ToUpper();
+            if (this.tabControl1.SelectedTab != null && this.tabControl1.SelectedTab.Text != null)
+                ComModule.ComComponent.m_protocol = this.tabControl1.SelectedTab.Text.ToUpper();
             // The designer gives each HMI its own manager. These lines replace them with the
             // shared managers from ComComponent, so they must run after InitializeComponent.
             tcpPortHMI1.PortManager = (CommunicationPorts.TCPPort.TCPPortManager)ComModule.ComComponent.TcpIpv4PortManager;
@@ -731,8 +731,8 @@ namespace ModbusServices.PortsContainer
 
         private void tabControl1_Selected(object sender, TabControlEventArgs e)
         {
-            if (e.TabPage != null && e.TabPage.Name != null && e.TabPage.Name.ToUpper() != null )
-                ComModule.ComComponent.m_protocol = e.TabPage.Name.ToUpper();
+            if (e.TabPage != null && e.TabPage.Text != null && e.TabPage.Text.ToUpper() != null )
+                ComModule.ComComponent.m_protocol = e.TabPage.Text.ToUpper();
         }
 
         protected override void Dispose(bool disposing)

@@ -140,10 +140,12 @@ namespace BrightIdeasSoftware
             if (column != null && column.IsButton)
             {
                 Size size = column.ButtonSizing == OLVColumn.ButtonSizingMode.FixedBounds && !column.ButtonSize.IsEmpty
-                    ? new Size(Math.Min(column.ButtonSize.Width, bounds.Width - 2), Math.Min(column.ButtonSize.Height, bounds.Height - 2))
-                    : new Size(bounds.Width - 4, bounds.Height - 2);
+                    ? new Size(Math.Min(column.ButtonSize.Width, bounds.Width - 2), Math.Min(column.ButtonSize.Height, bounds.Height))
+                    : new Size(bounds.Width - 4, bounds.Height);
                 Rectangle button = new Rectangle(bounds.X + (bounds.Width - size.Width) / 2, bounds.Y + (bounds.Height - size.Height) / 2, size.Width, size.Height);
-                ButtonRenderer.DrawButton(e.Graphics, button, e.SubItem.Text, Font, false, PushButtonState.Normal);
+                ButtonRenderer.DrawButton(e.Graphics, button, false, PushButtonState.Normal);
+                TextRenderer.DrawText(e.Graphics, e.SubItem.Text, Font, button, SystemColors.ControlText,
+                    TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.NoPadding);
                 return;
             }
 

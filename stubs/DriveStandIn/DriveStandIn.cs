@@ -249,7 +249,9 @@ namespace StandIn
                 case 23: return ReadWriteMultipleRegisters(pdu);
                 case 43: return EncapsulatedInterface(pdu);
                 case 51: return DriveService(pdu);
+                case 68: return KeypadLink(pdu);
                 case 83: return CheckSecurity(pdu);
+                case 105: return Polling(pdu);
                 default: return Exception(pdu[0], IllegalFunction);
             }
         }

@@ -19,6 +19,9 @@ namespace Examples
             {
                 // verbs, one line each
                 case "license-package": return LicensingWrapperExamples.LicensePackage(rest);
+                case "modbus-ui": return ModbusServicesExamples.Ui(rest);
+                case "identify": return ModbusServicesExamples.Identify(rest);
+                case "param": return ModbusServicesExamples.Param(rest);
                 case "mb": return ModbusHelperExamples.Run(rest);
                 case "proxy": return ModbusProxyExamples.Run(rest);
                 case "fwcheck": return SignatureExamples.FwCheck(rest);

@@ -51,7 +51,7 @@ namespace StandIn
 
         public int Port { get; private set; }
 
-        public DriveStandIn(int registerCount = 0x4000, int coilCount = 0x4000)
+        public DriveStandIn(int registerCount = 0x10000, int coilCount = 0x4000)
         {
             Registers = new ushort[registerCount];
             Coils = new bool[coilCount];

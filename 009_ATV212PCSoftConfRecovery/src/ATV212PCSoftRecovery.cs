@@ -23,6 +23,7 @@ namespace ATV212PCSoftConfRecovery
         public bool CanDecodePS2File(string filePath, out string deviceType)
         {
             deviceType = string.Empty;
+            fileCanBeDecoded = false;
 
             if (File.Exists(filePath))
             {
@@ -54,13 +55,13 @@ namespace ATV212PCSoftConfRecovery
                 try
                 {
                     WriteData(pcSoftFilePath, pcSoftFileContent);
+                    // The declaration the writer adds is stripped, so only the doctype and the ATV212
+                    // element are returned.
+                    fileContent = System.IO.File.ReadAllText(pcSoftFilePath).Replace("<?xml version=\"1.0\" encoding=\"utf-8\"?>", string.Empty).Trim();
                 }
                 catch (Exception)
                 {
                 }
-                // The declaration the writer adds is stripped, so only the doctype and the ATV212
-                // element are returned.
-                fileContent = System.IO.File.ReadAllText(pcSoftFilePath).Replace("<?xml version=\"1.0\" encoding=\"utf-8\"?>", string.Empty).Trim();
             }
 
             return fileContent;

@@ -134,8 +134,8 @@ namespace TeSysTPS2Decoder
                     document.Load(reader);
 
                     ValidationEventHandler eventHandler = new ValidationEventHandler(TeSysTPS2FileValidationCallback);
-                    document.Validate(eventHandler);
                     isValidTeSysTPS2File = true;
+                    document.Validate(eventHandler);
                 }
             }
             catch( XmlSchemaValidationException )

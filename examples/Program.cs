@@ -18,6 +18,8 @@ namespace Examples
             switch (verb)
             {
                 // verbs, one line each
+                case "decode": return DecoderExamples.Decode(rest);
+                case "excel": return DecoderExamples.Excel(rest);
                 default:
                     Console.Error.WriteLine("usage: Examples.exe <verb> [args]; see README.md for the verbs");
                     return 2;

@@ -20,6 +20,7 @@ namespace Examples
                 // verbs, one line each
                 case "decode": return DecoderExamples.Decode(rest);
                 case "excel": return DecoderExamples.Excel(rest);
+                case "device-menu": return DeviceMenuExamples.DeviceMenu(rest);
                 default:
                     Console.Error.WriteLine("usage: Examples.exe <verb> [args]; see README.md for the verbs");
                     return 2;

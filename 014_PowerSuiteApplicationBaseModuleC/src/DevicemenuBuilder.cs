@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
@@ -136,6 +137,7 @@ namespace PowerSuite.ApplicationBase.Module.Commands
             // A fresh root item is created on every call, so items and event handlers from an
             // earlier build are not reused.
             _menu = new ToolStripMenuItem(Resources.Command_Functions);
+            GenerateTemplateMenu();
 
             // With no definition the caller gets an empty "Functions" menu rather than null.
             if (functionDefinition == null)
@@ -534,7 +536,7 @@ namespace PowerSuite.ApplicationBase.Module.Commands
                     if (ownerItem.TemplateSubmenu)
                     {
                         bool anyVisible = false;
-                        foreach (ToolStripMenuItem o in p.DropDownItems)
+                        foreach (ToolStripMenuItem o in p.DropDownItems.OfType<ToolStripMenuItem>())
                         {
                             anyVisible |= o.Enabled;
                         }
@@ -660,7 +662,7 @@ namespace PowerSuite.ApplicationBase.Module.Commands
         {
             // Caption comes from FdtName, and ReplaceTempAppEntries may later replace it. Only
             // Functions and Function children are handled; others are ignored.
-            using (DTMMenuItem4CET insertbranch = MakeOrUseMenuItem(parent, stdfunc.AppId, stdfunc.FdtName, stdfunc))
+            DTMMenuItem4CET insertbranch = MakeOrUseMenuItem(parent, stdfunc.AppId, stdfunc.FdtName, stdfunc);
             {
                 SetStatus(insertbranch, stdfunc.Status, stdfunc.Icon);
 
@@ -693,7 +695,7 @@ namespace PowerSuite.ApplicationBase.Module.Commands
         private void InsertStandardFunction(ToolStripMenuItem parent, DTMFuncHelperStandardFunction4CET func)
         {
             // The appID is only a provisional caption; a matching template name entry replaces it.
-            using (DTMMenuItem4CET insertbranch = MakeOrUseMenuItem(parent, func.AppId, func.AppId, func))
+            DTMMenuItem4CET insertbranch = MakeOrUseMenuItem(parent, func.AppId, func.AppId, func);
             {
                 SetStatus(insertbranch, func.Status, func.Icon);
             }
@@ -701,7 +703,7 @@ namespace PowerSuite.ApplicationBase.Module.Commands
 
         private void InsertDocument(ToolStripMenuItem parent, DTMFuncHelperDocument4CET func)
         {
-            using (DTMMenuItem4CET insertbranch = MakeOrUseMenuItem(parent, string.Empty, func.Label, func))
+            DTMMenuItem4CET insertbranch = MakeOrUseMenuItem(parent, string.Empty, func.Label, func);
             {
                 // The document path becomes the function ID. The document helper's SetData never
                 // sets one, and without it Item_Click would ignore the entry.
@@ -726,7 +728,7 @@ namespace PowerSuite.ApplicationBase.Module.Commands
                             foreach (object t in func.OpenWith)
                             {
                                 string openWith = t?.ToString();
-                                using (DTMMenuItem4CET o = MakeOrUseMenuItem(insertbranch, string.Empty, openWith, func))
+                                DTMMenuItem4CET o = MakeOrUseMenuItem(insertbranch, string.Empty, openWith, func);
                                 {
                                     o.FunctionID = new StringBuilder(func.Path).Append(";").Append(openWith).ToString();
                                 }

@@ -27,6 +27,9 @@ namespace Examples
                 case "psx-sign": return SignatureExamples.PsxSign(rest);
                 case "psx-verify": return SignatureExamples.PsxVerify(rest);
                 case "companion": return CompanionExamples.Companion(rest);
+                case "decode": return DecoderExamples.Decode(rest);
+                case "excel": return DecoderExamples.Excel(rest);
+                case "device-menu": return DeviceMenuExamples.DeviceMenu(rest);
                 default:
                     Console.Error.WriteLine("usage: Examples.exe <verb> [args]; see README.md for the verbs");
                     return 2;

@@ -18,6 +18,7 @@ namespace Examples
             switch (verb)
             {
                 // verbs, one line each
+                case "router": return RouterExamples.Router(rest);
                 default:
                     Console.Error.WriteLine("usage: Examples.exe <verb> [args]; see README.md for the verbs");
                     return 2;

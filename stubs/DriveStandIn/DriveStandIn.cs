@@ -8,10 +8,11 @@
 // DriveStandIn.<Topic>.cs holding its method. Unserved codes get exception 01, addresses outside
 // the tables exception 02.
 //
-// Command line: DriveStandIn.exe <port> [<register file>] [-6] [-t <seconds>]
+// Command line: DriveStandIn.exe <port> [<register file>] [-6] [-t <seconds>] [-p <hex>]...
 //   port 0 takes any free port; the port taken is printed. The register file holds lines
 //   "<address> <value>" (decimal or 0x hex, # starts a comment). -6 also listens on ::1.
 //   -t stops after that many seconds; otherwise it stops on Enter (or when killed).
+//   -p holds a request ("unit + PDU" in hex) for the PC, sent in the reply to a poll (FC 105).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -250,6 +251,7 @@ namespace StandIn
                 case 43: return EncapsulatedInterface(pdu);
                 case 51: return DriveService(pdu);
                 case 83: return CheckSecurity(pdu);
+                case 105: return Poll(pdu);
                 default: return Exception(pdu[0], IllegalFunction);
             }
         }
@@ -275,18 +277,23 @@ namespace StandIn
         {
             if (args.Length < 1)
             {
-                Console.Error.WriteLine("usage: DriveStandIn.exe <port> [<register file>] [-6] [-t <seconds>]");
+                Console.Error.WriteLine("usage: DriveStandIn.exe <port> [<register file>] [-6] [-t <seconds>] [-p <hex request for the PC>]...");
                 return 2;
             }
             int port = int.Parse(args[0], CultureInfo.InvariantCulture);
             bool ipv6 = false;
             int seconds = 0;
             string registerFile = null;
+            var pollRequests = new List<byte[]>();
             for (int i = 1; i < args.Length; i++)
             {
                 if (args[i] == "-6")
                 {
                     ipv6 = true;
+                }
+                else if (args[i] == "-p" && i + 1 < args.Length)
+                {
+                    pollRequests.Add(ParseHex(args[++i]));
                 }
                 else if (args[i] == "-t" && i + 1 < args.Length)
                 {
@@ -303,6 +310,7 @@ namespace StandIn
                 {
                     drive.LoadRegisters(registerFile);
                 }
+                pollRequests.ForEach(drive.PollRequests.Enqueue);
                 drive.Start(port, ipv6);
                 Console.WriteLine("DriveStandIn listening on 127.0.0.1{0} port {1}", ipv6 ? " and ::1" : "", drive.Port);
                 Console.Out.Flush();

@@ -7,6 +7,9 @@ using System.Threading;
 using CommunicationPorts.TCPPort;
 using ModbusProtocol.ModbusManager;
 using ModbusProtocol.ModbusServices;
+using ModbusProtocol.ModbusServices.Polling;
+using ModbusServices.MessageExecutor;
+using StandIn;
 using Xunit;
 
 namespace Security.Tests
@@ -17,6 +20,81 @@ namespace Security.Tests
     /// </summary>
     public class RouterTests
     {
+        [Fact]
+        public void AMasterReadComesBackAsUnitAndPdu()
+        {
+            using (var drive = new DriveStandIn())
+            {
+                drive.Registers[9001] = 0x0237;
+                drive.Start();
+                var manager = new ModbusManager(true);
+                var port = Activate(manager, drive.Port);
+                var message = new ModbusMessage { Request = new byte[] { 0, 3, 0x23, 0x29, 0, 1 } };
+
+                manager.ModbusLocalClient.ExecuteCommunicationMessage(ref message);
+
+                Assert.Equal(new byte[] { 248, 3, 2, 0x02, 0x37 }, message.Response);
+                port.ClosePort();
+            }
+        }
+
+        [Fact]
+        public void ThePollingLoopPollsTheDriveAndRunsItsRequestsUntilDisconnected()
+        {
+            using (var drive = new DriveStandIn())
+            {
+                drive.PollRequests.Enqueue(new byte[] { 248, EchoService.Code, 5 });
+                drive.Start();
+                var manager = new ModbusManager(true);
+                var pollingSvc = new ModbusPolling(manager.ModbusLocalClient);
+                manager.ModbusLocalServer.RegisterNewLocalService(pollingSvc);
+                manager.RegisterAlternateMbuServer(pollingSvc);
+                manager.ModbusLocalServer.RegisterNewLocalService(new EchoService());
+                var port = Activate(manager, drive.Port);
+                var executor = new MessageExecutorMgr(manager);
+
+                executor.OnConnected(248);
+                var watch = Stopwatch.StartNew();
+                while ((Answers(drive).Length == 0 || Polls(drive) < 5) && watch.ElapsedMilliseconds < 5000)
+                {
+                    Thread.Sleep(50);
+                }
+                executor.OnDisconnected();
+                Thread.Sleep(500);
+                int polls = Polls(drive);
+                Thread.Sleep(500);
+
+                Assert.Equal(new[] { new byte[] { 248, EchoService.Code, 5, 0xAA } }, Answers(drive));
+                Assert.True(polls >= 5, polls + " polls");
+                Assert.Equal(polls, Polls(drive));
+                port.ClosePort();
+            }
+        }
+
+        private static byte[][] Answers(DriveStandIn drive)
+        {
+            lock (drive.Sync)
+            {
+                return drive.PollAnswers.ToArray();
+            }
+        }
+
+        private static int Polls(DriveStandIn drive)
+        {
+            lock (drive.Sync)
+            {
+                return drive.PollCount;
+            }
+        }
+
+        private static TCPPortManager Activate(ModbusManager manager, int port)
+        {
+            var comPort = new TCPPortManager { IPAddress = "127.0.0.1", Port = port.ToString() };
+            manager.SetComPortAsActive(comPort);
+            Assert.True(comPort.OpenPort());
+            return comPort;
+        }
+
         [Fact]
         public void AReplyThatNeverComesIsTriedThreeTimesThenLeftEmpty()
         {
@@ -152,9 +230,7 @@ namespace Security.Tests
 
             public TCPPortManager Connect(ModbusManager manager)
             {
-                var port = new TCPPortManager { IPAddress = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString() };
-                manager.SetComPortAsActive(port);
-                Assert.True(port.OpenPort());
+                var port = Activate(manager, ((IPEndPoint)listener.LocalEndpoint).Port);
                 Accept();
                 return port;
             }

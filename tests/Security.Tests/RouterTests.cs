@@ -16,8 +16,10 @@ namespace Security.Tests
 {
     /// <summary>
     /// The Modbus frame router (022) over TCP ports on loopback: the master path, the slave path
-    /// and its counters, port switching and the polling loop.
+    /// and its counters, port switching and the polling loop. ModbusPolling sends through a static
+    /// client (the last one built), so tests that build a ModbusPolling share this collection.
     /// </summary>
+    [Collection("ModbusPolling")]
     public class RouterTests
     {
         [Fact]

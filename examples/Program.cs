@@ -18,6 +18,7 @@ namespace Examples
             switch (verb)
             {
                 // verbs, one line each
+                case "router": return RouterExamples.Router(rest);
                 case "license-package": return LicensingWrapperExamples.LicensePackage(rest);
                 case "mb": return ModbusHelperExamples.Run(rest);
                 case "proxy": return ModbusProxyExamples.Run(rest);

@@ -18,6 +18,9 @@ namespace Examples
             switch (verb)
             {
                 // verbs, one line each
+                case "fmp-decode": return FileManagerExamples.Decode(rest);
+                case "files": return FileManagerExamples.Files(rest);
+                case "fmp-monitor": return FileManagerExamples.Monitor(rest);
                 default:
                     Console.Error.WriteLine("usage: Examples.exe <verb> [args]; see README.md for the verbs");
                     return 2;

@@ -19,6 +19,9 @@ namespace Examples
             {
                 // verbs, one line each
                 case "router": return RouterExamples.Router(rest);
+                case "fmp-decode": return FileManagerExamples.Decode(rest);
+                case "files": return FileManagerExamples.Files(rest);
+                case "fmp-monitor": return FileManagerExamples.Monitor(rest);
                 case "license-package": return LicensingWrapperExamples.LicensePackage(rest);
                 case "mb": return ModbusHelperExamples.Run(rest);
                 case "proxy": return ModbusProxyExamples.Run(rest);

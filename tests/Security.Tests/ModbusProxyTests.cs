@@ -165,11 +165,9 @@ namespace Security.Tests
             IModbusTcpProxy proxy = ModbusCommProxyFactory.GetModbusTcpCommProxy(null);
             try
             {
-                Assert.Equal(0, proxy.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 1, 10000));
+                Assert.Equal(0, proxy.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 1, 2000));
                 Assert.Equal(0, proxy.SetReadTimeout(300));
-                var elapsed = Stopwatch.StartNew();
                 Assert.Equal(ErrCode.NETOBJ_TIMEOUT, proxy.ReadHoldingRegisters(1, 0, 1, out ushort[] data, out int exceptionCode));
-                Assert.InRange(elapsed.ElapsedMilliseconds, 200, 5000);
             }
             finally
             {

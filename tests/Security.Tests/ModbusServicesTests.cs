@@ -21,12 +21,18 @@ namespace Security.Tests
 {
     /// <summary>
     /// 017 ModbusServices jobs: ComModule, the screens and the request helpers against the drive
-    /// stand-in on loopback. ComModule and the helpers' clients are process-wide, so every test
-    /// touching them is in the "ComModule" collection.
+    /// stand-in on loopback. The helpers and the polling loop send through static clients (the
+    /// last Modbus manager built), so these tests share the "ModbusPolling" collection, and each
+    /// starts with a fresh ComModule, whose manager the clients then use.
     /// </summary>
-    [Collection("ComModule")]
+    [Collection("ModbusPolling")]
     public class ModbusServicesTests
     {
+        public ModbusServicesTests()
+        {
+            ComModule.ComComponent = null;
+        }
+
         private static DriveStandIn StartDrive(int port = 0, bool ipv6 = false)
         {
             // 63099 and 63001 (maintenance) need the whole 16-bit register space.
@@ -243,17 +249,9 @@ namespace Security.Tests
             }
         }
 
-        /// <summary>One ports panel for the process: it stays subscribed to the manager's port changes.</summary>
-        private static readonly Lazy<ModbusServices.PortsContainer.PortsContainer> Panel = new Lazy<ModbusServices.PortsContainer.PortsContainer>(() =>
+        private static string Status(Control panel, string label)
         {
-            var panel = new ModbusServices.PortsContainer.PortsContainer();
-            Show(panel);
-            return panel;
-        });
-
-        private static string Status(string label)
-        {
-            return Panel.Value.Controls.OfType<StatusStrip>().Single().Items[label].Text;
+            return panel.Controls.OfType<StatusStrip>().Single().Items[label].Text;
         }
 
         [Theory]
@@ -261,7 +259,8 @@ namespace Security.Tests
         [InlineData(false)]
         public void J9_Identify_ShowsReferenceStateAndLastFault(bool driveThere)
         {
-            var panel = Panel.Value;
+            var panel = new ModbusServices.PortsContainer.PortsContainer();
+            using (Show(panel))
             using (DriveStandIn drive = StartDrive())
             {
                 drive.Registers[3240] = 2;   // RDY
@@ -270,9 +269,9 @@ namespace Security.Tests
                 Assert.Equal(driveThere, panel.DiscoverNewServer(248, 1));
                 if (driveThere)
                 {
-                    Assert.Equal("Ref : STANDIN-DRIVE", Status("toolStripStatusLabel3"));
-                    Assert.Equal(" | HMI : RDY", Status("toolStripStatusLabel4"));
-                    Assert.Equal(" | Last Fault : OHF", Status("toolStripStatusLabel5"));
+                    Assert.Equal("Ref : STANDIN-DRIVE", Status(panel, "toolStripStatusLabel3"));
+                    Assert.Equal(" | HMI : RDY", Status(panel, "toolStripStatusLabel4"));
+                    Assert.Equal(" | Last Fault : OHF", Status(panel, "toolStripStatusLabel5"));
                 }
             }
         }
@@ -283,7 +282,8 @@ namespace Security.Tests
         [InlineData("toolStripMenuItemFCS", 8002, 64, 0)]
         public void J10_MaintenanceMenu_WritesTheDrive(string item, int register, int value, int lastLock)
         {
-            var panel = Panel.Value;
+            var panel = new ModbusServices.PortsContainer.PortsContainer();
+            using (Show(panel))
             using (DriveStandIn drive = StartDrive())
             {
                 Link(drive.Port);
@@ -301,7 +301,6 @@ namespace Security.Tests
             using (DriveStandIn drive = StartDrive())
             {
                 Link(drive.Port);
-                ComModule.ComComponent.ModbusManager.ModbusLocalClient.ModbusAddress = 248;
                 ComModule.ComComponent.MessageExecutorMgr.OnConnected(248);
                 try
                 {
@@ -346,14 +345,14 @@ namespace Security.Tests
             int answers;
             lock (drive.Sync)
             {
-                drive.RequestsForPc.Enqueue(new byte[] { 248, 34, 1 }.Concat(ProtocolSerializer.EncodeMessageInNativeFormat(request)).ToArray());
-                answers = drive.AnswersFromPc.Count;
+                drive.PollRequests.Enqueue(new byte[] { 248, 34, 1 }.Concat(ProtocolSerializer.EncodeMessageInNativeFormat(request)).ToArray());
+                answers = drive.PollAnswers.Count;
             }
-            Assert.True(PumpUntil(() => { lock (drive.Sync) { return drive.AnswersFromPc.Count > answers; } }));
+            Assert.True(PumpUntil(() => { lock (drive.Sync) { return drive.PollAnswers.Count > answers; } }));
             byte[] answer;
             lock (drive.Sync)
             {
-                answer = drive.AnswersFromPc[answers];
+                answer = drive.PollAnswers[answers];
             }
             Assert.Equal(new byte[] { 248, 34, 1 }, answer.Take(3));
             FMP_Message decoded = ProtocolSerializer.DecodeMessageFromNativeFormat(answer.Skip(3).ToArray());

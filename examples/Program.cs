@@ -18,7 +18,14 @@ namespace Examples
             switch (verb)
             {
                 // verbs, one line each
+                case "router": return RouterExamples.Router(rest);
+                case "fmp-decode": return FileManagerExamples.Decode(rest);
+                case "files": return FileManagerExamples.Files(rest);
+                case "fmp-monitor": return FileManagerExamples.Monitor(rest);
                 case "license-package": return LicensingWrapperExamples.LicensePackage(rest);
+                case "modbus-ui": return ModbusServicesExamples.Ui(rest);
+                case "identify": return ModbusServicesExamples.Identify(rest);
+                case "param": return ModbusServicesExamples.Param(rest);
                 case "mb": return ModbusHelperExamples.Run(rest);
                 case "proxy": return ModbusProxyExamples.Run(rest);
                 case "fwcheck": return SignatureExamples.FwCheck(rest);
@@ -27,6 +34,9 @@ namespace Examples
                 case "psx-sign": return SignatureExamples.PsxSign(rest);
                 case "psx-verify": return SignatureExamples.PsxVerify(rest);
                 case "companion": return CompanionExamples.Companion(rest);
+                case "decode": return DecoderExamples.Decode(rest);
+                case "excel": return DecoderExamples.Excel(rest);
+                case "device-menu": return DeviceMenuExamples.DeviceMenu(rest);
                 default:
                     Console.Error.WriteLine("usage: Examples.exe <verb> [args]; see README.md for the verbs");
                     return 2;

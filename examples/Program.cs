@@ -37,6 +37,8 @@ namespace Examples
                 case "decode": return DecoderExamples.Decode(rest);
                 case "excel": return DecoderExamples.Excel(rest);
                 case "device-menu": return DeviceMenuExamples.DeviceMenu(rest);
+                case "drive": return DriveApplicationExamples.Drive(rest);
+                case "msmonitor-ui": return DriveApplicationExamples.MSMonitorUi(rest);
                 default:
                     Console.Error.WriteLine("usage: Examples.exe <verb> [args]; see README.md for the verbs");
                     return 2;

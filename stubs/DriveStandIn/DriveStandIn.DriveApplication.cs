@@ -87,9 +87,13 @@ namespace StandIn
             SetD2DStatus(1, 1, 1, 3, 0x02, 0x0E, 0x1E);
         }
 
-        /// <summary>Describes a parameter and sets its register(s) to the default.</summary>
+        /// <summary>Describes a parameter and sets its register(s) to the default; none past the end of the register table.</summary>
         public void AddParameter(ushort address, DriveParameter parameter)
         {
+            if (address + (parameter.Type == 2 ? 1 : 0) >= Registers.Length)
+            {
+                return;
+            }
             Parameters[address] = parameter;
             SetParameterValue(address, parameter.Default);
         }

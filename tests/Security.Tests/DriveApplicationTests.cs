@@ -244,7 +244,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void DriveVerb_KillEndsTheWorkerSoTheProgramExits()
+        public async Task DriveVerb_KillEndsTheWorkerSoTheProgramExits()
         {
             var info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Examples.exe") + "\" drive 127.0.0.1 " + drive.Port + " session")
             {
@@ -258,7 +258,7 @@ namespace Security.Tests
                 if (!exited)
                     process.Kill();
                 Assert.True(exited, "the program did not exit");
-                Assert.Contains("sessions open: 1", output.Result);
+                Assert.Contains("sessions open: 1", await output);
             }
             Assert.Empty(drive.Sessions);
         }

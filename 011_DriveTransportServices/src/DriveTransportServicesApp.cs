@@ -473,7 +473,7 @@ namespace DriveTransportServices
                 driveService.basicDataService.Reserved = (ushort)driveServiceFrame[RP_RESERVED_ID];
                 ushort computedSize = (ushort)(driveServiceFrame.Length - HEADER_SIZE);
                 // If the declared size disagrees with the bytes actually received, DataSize stays
-                // 0. No data section is copied, and the caller sees Svc_DecryptIncst with a null
+                // 0. No data is copied, and the caller sees Svc_DecryptIncst with an empty
                 // SpecificDataService.
                 if (incomingSize == computedSize)
                 {
@@ -483,11 +483,8 @@ namespace DriveTransportServices
                 {
                     driveService.basicDataService.ResponseCode = DriveTransportTypes.eResponseCode.Svc_DecryptIncst;
                 }
-                if (driveService.DataSize > 0)
-                {
-                    driveService.SpecificDataService = new byte[driveService.DataSize];
-                    System.Array.Copy(driveServiceFrame, HEADER_SIZE, driveService.SpecificDataService, 0, driveService.DataSize);
-                }
+                driveService.SpecificDataService = new byte[driveService.DataSize];
+                System.Array.Copy(driveServiceFrame, HEADER_SIZE, driveService.SpecificDataService, 0, driveService.DataSize);
             }
             else 
             {

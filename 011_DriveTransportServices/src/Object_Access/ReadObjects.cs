@@ -49,7 +49,7 @@ namespace DriveTransportServices.Object_Access
                     if (readObject.basicDataService.ResponseCode == eResponseCode.Resp_OK)
                     {
                         byte[] SpecificDataService = readObject.SpecificDataService;
-                        if (SpecificDataService != null && SpecificDataService.Length >= 2)
+                        if (SpecificDataService.Length >= 2)
                         {
                             int i = 0;
                             result.serviceResult = (eServiceResult)SpecificDataService[i++];

@@ -58,7 +58,7 @@ namespace DriveTransportServices.Object_Access
                     if (writeObject.basicDataService.ResponseCode == eResponseCode.Resp_OK)
                     {
                         byte[] SpecificDataService = writeObject.SpecificDataService;
-                        if (SpecificDataService != null && SpecificDataService.Length >= 2)
+                        if (SpecificDataService.Length >= 2)
                         {
                             int i = 0;
                             result.serviceResult = (eServiceResult)SpecificDataService[i++];

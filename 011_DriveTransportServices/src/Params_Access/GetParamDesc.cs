@@ -87,7 +87,7 @@ namespace DriveTransportServices.Params_Access
                     if (GetParamDesc.basicDataService.ResponseCode == eResponseCode.Resp_OK)
                     {
                         byte[] SpecificDataService = GetParamDesc.SpecificDataService;
-                        if (SpecificDataService != null && SpecificDataService.Length >= 2)
+                        if (SpecificDataService.Length >= 2)
                         {
                             int i = 0;
                             result.serviceResult = (eServiceResult)SpecificDataService[i++];

@@ -50,7 +50,7 @@ namespace DriveTransportServices.Params_Access
                     if (ReadParams_NonCons.basicDataService.ResponseCode == eResponseCode.Resp_OK)
                     {
                         byte[] SpecificDataService = ReadParams_NonCons.SpecificDataService;
-                        if (SpecificDataService != null && SpecificDataService.Length >= 2)
+                        if (SpecificDataService.Length >= 2)
                         {
                             int i = 0;
                             result.serviceResult = (eServiceResult)SpecificDataService[i++];

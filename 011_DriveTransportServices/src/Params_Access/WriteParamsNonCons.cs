@@ -71,7 +71,7 @@ namespace DriveTransportServices.Params_Access
                     if (DS.basicDataService.ResponseCode == eResponseCode.Resp_OK)
                     {
                         byte[] SpecificDataService = DS.SpecificDataService;
-                        if (SpecificDataService != null && SpecificDataService.Length >= 2)
+                        if (SpecificDataService.Length >= 2)
                         {
                             int i = 0;
                             result.serviceResult = (eServiceResult)SpecificDataService[i++];

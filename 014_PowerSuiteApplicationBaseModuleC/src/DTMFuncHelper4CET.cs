@@ -99,10 +99,9 @@ namespace PowerSuite.ApplicationBase.Module.Commands
     /// A DTM function that stands for one of the application's standard functions, named by its
     /// application ID.
     /// </summary>
-    internal class DTMFuncHelperStandardFunction4CET : DTMFuncHelperBase4CET
+    internal class DTMFuncHelperStandardFunction4CET : DTMFuncHelperFunction4CET
     {
         private readonly string appId = string.Empty;
-        private readonly string functionId = string.Empty;
 
         internal DTMFuncHelperStandardFunction4CET(XmlElement xmlFunc, XmlNamespaceManager nsMgr) : base(xmlFunc, nsMgr)
         {
@@ -112,18 +111,6 @@ namespace PowerSuite.ApplicationBase.Module.Commands
             if (attr != null)
             {
                 appId = attr.Value;
-            }
-
-            attr = xmlFunc.GetAttributeNode("functionId");
-            if (attr != null)
-            {
-                functionId = attr.Value;
-            }
-
-            attr = xmlFunc.GetAttributeNode("help");
-            if (attr != null)
-            {
-                Help = attr.Value;
             }
         }
 
@@ -137,22 +124,17 @@ namespace PowerSuite.ApplicationBase.Module.Commands
 
         protected override void SetData(ref string appIdRef, ref string functionIdRef, ref string helpId)
         {
+            base.SetData(ref appIdRef, ref functionIdRef, ref helpId);
             appIdRef = appId;
-            functionIdRef = functionId;
-            helpId = help;
         }
     }
 
     /// <summary>
-    /// A group of DTM functions standing for one of the application's standard functions. Only
-    /// its Functions and Function children are kept.
+    /// A group of DTM functions standing for one of the application's standard functions, named
+    /// by its application ID.
     /// </summary>
-    internal class DTMFuncHelperStandardFunctions4CET : DTMFuncHelperBase4CET
+    internal class DTMFuncHelperStandardFunctions4CET : DTMFuncHelperFunctions4CET
     {
-        private readonly ArrayList functionList = new ArrayList();
-        private readonly string appId = string.Empty;
-        private readonly string fdtName = string.Empty;
-
         internal DTMFuncHelperStandardFunctions4CET(XmlElement xmlFunctions, XmlNamespaceManager nsMgr) : base(xmlFunctions, nsMgr)
         {
             type = DTMFunctionType.StandardFunctions;
@@ -162,67 +144,14 @@ namespace PowerSuite.ApplicationBase.Module.Commands
             {
                 appId = attr.Value;
             }
-
-            // Written with the literal "fdt" prefix, as for Functions.
-            attr = xmlFunctions.GetAttributeNode("fdt:name");
-            if (attr != null)
-            {
-                fdtName = attr.Value;
-            }
-
-            attr = xmlFunctions.GetAttributeNode("help");
-            if (attr != null)
-            {
-                Help = attr.Value;
-            }
-
-            foreach (XmlNode node in xmlFunctions.ChildNodes)
-            {
-                if (node.GetType() != typeof(XmlElement))
-                {
-                    continue;
-                }
-                var element = (XmlElement)node;
-                switch (element.Name)
-                {
-                    case "Function":
-                        functionList.Add(new DTMFuncHelperFunction4CET(element, nsMgr));
-                        break;
-                    case "Functions":
-                        functionList.Add(new DTMFuncHelperFunctions4CET(element, nsMgr));
-                        break;
-                }
-            }
-        }
-
-        internal string AppId
-        {
-            get
-            {
-                return appId;
-            }
-        }
-
-        internal string FdtName
-        {
-            get
-            {
-                return fdtName;
-            }
         }
 
         internal ArrayList FunctionList
         {
             get
             {
-                return functionList;
+                return DataList ?? new ArrayList();
             }
-        }
-
-        protected override void SetData(ref string appIdRef, ref string functionId, ref string helpId)
-        {
-            appIdRef = appId;
-            helpId = help;
         }
     }
 }

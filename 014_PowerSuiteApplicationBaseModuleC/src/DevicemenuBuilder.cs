@@ -1328,7 +1328,7 @@ namespace PowerSuite.ApplicationBase.Module.Commands
     internal class DTMFuncHelperFunctions4CET : DTMFuncHelperBase4CET
     {
         private ArrayList dataList;
-        private string appId = string.Empty;
+        protected string appId = string.Empty;
         private string fdtName = string.Empty;
         private string label = string.Empty;
 
@@ -1393,7 +1393,7 @@ namespace PowerSuite.ApplicationBase.Module.Commands
 
         protected override void SetData(ref string appIdRef, ref string functionId, ref string helpId)
         {
-            // AppId is never assigned in this class and stays empty.
+            // AppId is never assigned in this class and stays empty; StandardFunctions set it.
             appIdRef = AppId;
             helpId = help;
         }

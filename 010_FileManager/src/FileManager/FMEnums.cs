@@ -1,3 +1,5 @@
+using FileManagerProtocol;
+
 namespace FileManager.FileManager
 {
     /// <summary>
@@ -5,68 +7,68 @@ namespace FileManager.FileManager
     /// </summary>
     public enum FMImplementation : byte
     {
-        FMP_OPEN_NEG = 1,
-        FMP_OPEN_OW = 2,
-        FMP_CLOSE_OW = 3,
-        FMP_READ_OW = 4,
-        FMP_WRITE_OW = 5,
-        FMP_ENTRISE_OPE_OW = 6,
-        FMP_STATUS_OW = 7
+        FMP_OPEN_NEG = FUNCTION_CODE.NEGOTIATE,
+        FMP_OPEN_OW = FUNCTION_CODE.OPEN,
+        FMP_CLOSE_OW = FUNCTION_CODE.CLOSE,
+        FMP_READ_OW = FUNCTION_CODE.READ,
+        FMP_WRITE_OW = FUNCTION_CODE.WRITE,
+        FMP_ENTRISE_OPE_OW = FUNCTION_CODE.ENTOPE,
+        FMP_STATUS_OW = FUNCTION_CODE.STATUS
     }
 
     public enum OpenReqSubCode : byte
     {
-        OPEN_OW_SUB_CODE_FILE = 1,
-        OPEN_OW_SUB_CODE_DIRECTORY = 2
+        OPEN_OW_SUB_CODE_FILE = FUNCTION_SUBCODE.OPENFILE,
+        OPEN_OW_SUB_CODE_DIRECTORY = FUNCTION_SUBCODE.OPENDIR
     }
 
     public enum CloseReqSubCode : byte
     {
-        CLOSE_REQUEST_ENTRY_TYPE_FILE = 1,
-        CLOSE_REQUEST_ENTRY_TYPE_DIRECTORY = 2
+        CLOSE_REQUEST_ENTRY_TYPE_FILE = FUNCTION_SUBCODE.CLOSEFILE,
+        CLOSE_REQUEST_ENTRY_TYPE_DIRECTORY = FUNCTION_SUBCODE.CLOSEDIR
     }
 
     public enum ReadReqSubCode : byte
     {
-        READ_REQ_SUB_CODE_FILE = 1,
-        READ_REQ_SUB_CODE_DIRECTORY = 2,
-        READ_REQ_SUB_CODE_GET_POSITION = 3
+        READ_REQ_SUB_CODE_FILE = FUNCTION_SUBCODE.READFILE,
+        READ_REQ_SUB_CODE_DIRECTORY = FUNCTION_SUBCODE.READDIR,
+        READ_REQ_SUB_CODE_GET_POSITION = FUNCTION_SUBCODE.READTELL
     }
 
     public enum WriteReqSubCode : byte
     {
-        WRITE_REQ_SUB_CODE_FILE = 1,
-        WRITE_REQ_SUB_CODE_SEEK = 2
+        WRITE_REQ_SUB_CODE_FILE = FUNCTION_SUBCODE.WRITEFILE,
+        WRITE_REQ_SUB_CODE_SEEK = FUNCTION_SUBCODE.WRITESEEK
     }
 
     public enum EntrysOPeSubCode : byte
     {
-        SUB_CODE_REMOVE = 1,
-        SUB_CODE_REMOVE_DIR = 2,
-        SUB_CODE_MAKE_DIR = 3,
-        SUB_CODE_RENAME = 4
+        SUB_CODE_REMOVE = FUNCTION_SUBCODE.OPE_SUB_CODE_REMOVE,
+        SUB_CODE_REMOVE_DIR = FUNCTION_SUBCODE.OPE_SUB_CODE_REMDIR,
+        SUB_CODE_MAKE_DIR = FUNCTION_SUBCODE.OPE_SUB_CODE_MAKE,
+        SUB_CODE_RENAME = FUNCTION_SUBCODE.OPE_SUB_CODE_RENAME
     }
 
     public enum StatutsSubCode : byte
     {
-        SUB_CODE_EOF = 1,
-        SUB_CODE_ERROR = 2
+        SUB_CODE_EOF = FUNCTION_SUBCODE.STATUS_EOF,
+        SUB_CODE_ERROR = FUNCTION_SUBCODE.STATUS_ERROR
     }
 
     /// <summary>
     /// Result words of the server. 0 is success; EOF_REACH_OUT_OF_RANGE is the end of a file or of
-    /// a listing, which the client reads as 1; the others follow ERROR_CODES.
+    /// a listing, which the client reads as 1; the others are ERROR_CODES.
     /// </summary>
     public enum CmdResultCode : ushort
     {
         CMD_NO_ERR = 0,
         EOF_REACH_OUT_OF_RANGE = 1,
-        CMD_BAD_PARAMETER = 0x8083,
-        CMD_FM_IMPLEMENTATION_ERR = 0x8180,
-        CMD_ILLEGAL_CMD = 0x8181,
-        CMD_VERSION_NOT_SUPPORTED = 0x8182,
-        CMD_FM_BAD_CLIENT_ID = 0x8280,
-        CMD_ENTRY_INVALID = 0x8281,
-        CMD_ENTRY_TYPE_MISSMATCH = 0x8282
+        CMD_BAD_PARAMETER = ERROR_CODES.MESSAGE_INV_LGTH,
+        CMD_FM_IMPLEMENTATION_ERR = ERROR_CODES.UNKNOWN_CODE,
+        CMD_ILLEGAL_CMD = ERROR_CODES.UNKNOWN_SUBCODE,
+        CMD_VERSION_NOT_SUPPORTED = ERROR_CODES.SEQUENCEMENT_ERROR,
+        CMD_FM_BAD_CLIENT_ID = ERROR_CODES.UNKWOWN_CLIENTID,
+        CMD_ENTRY_INVALID = ERROR_CODES.UNKWOWN_FID,
+        CMD_ENTRY_TYPE_MISSMATCH = ERROR_CODES.UNKNOWN_DID
     }
 }

@@ -26,7 +26,7 @@ namespace Examples
                 Console.Error.WriteLine(Usage);
                 return 2;
             }
-            if (!OpenLink(args[0], args[1]))
+            if (!ModbusServicesExamples.OpenLink(args[0], args[1]))
             {
                 return 1;
             }
@@ -117,7 +117,7 @@ namespace Examples
                 Console.Error.WriteLine("usage: msmonitor-ui <host> <port>");
                 return 2;
             }
-            if (!OpenLink(args[0], args[1]))
+            if (!ModbusServicesExamples.OpenLink(args[0], args[1]))
             {
                 return 1;
             }
@@ -136,20 +136,6 @@ namespace Examples
         private static string Show(object value)
         {
             return value is Array array ? string.Join(",", array.Cast<object>()) : Convert.ToString(value, CultureInfo.InvariantCulture);
-        }
-
-        /// <summary>Makes a TCP link (IPv6 when the host has a ':') the active link of ComModule and opens it.</summary>
-        private static bool OpenLink(string host, string port)
-        {
-            ComModule.loadConfig(host.Contains(":") ? "IPV6" : "IPV4", host, port, "248");
-            CommunicationPorts.PortDefinition.ComPort link = ComModule.ComComponent.PortManager;
-            ComModule.ComComponent.ModbusManager.SetComPortAsActive(link);
-            if (!link.OpenPort())
-            {
-                Console.Error.WriteLine("cannot open {0} port {1}", host, port);
-                return false;
-            }
-            return true;
         }
     }
 }

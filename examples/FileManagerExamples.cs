@@ -24,7 +24,7 @@ namespace Examples
                 Console.Error.WriteLine("usage: fmp-decode <hex bytes>");
                 return 2;
             }
-            byte[] frame = Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToArray();
+            byte[] frame = Program.Hex(hex);
             FMP_Message message = ProtocolSerializer.DecodeMessageFromNativeFormat(frame);
             FMP_Header h = message.fmp_header;
             Console.WriteLine("client id {0:X4}, seq {1:X2}, ack {2:X2}", h.u16ClientId, h.u08SeqId, h.u08AckId);

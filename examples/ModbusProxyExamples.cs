@@ -70,7 +70,7 @@ namespace Examples
                     values = id == null ? string.Empty : string.Join("; ", id.Objects.Select(o => o.Key + "=" + Encoding.ASCII.GetString(o.Value)));
                     break;
                 case "raw":
-                    byte[] pdu = Enumerable.Range(0, a[0].Length / 2).Select(i => Convert.ToByte(a[0].Substring(2 * i, 2), 16)).ToArray();
+                    byte[] pdu = Program.Hex(a[0]);
                     status = proxy.SendRequest(slave, pdu, out byte[] rsp, out exceptionCode);
                     values = rsp == null ? string.Empty : string.Join(" ", rsp.Select(b => b.ToString("X2")));
                     break;

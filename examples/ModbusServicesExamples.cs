@@ -149,7 +149,7 @@ namespace Examples
         /// <summary>
         /// Makes a TCP link (IPv6 when the host has a ':') the active link of ComModule and opens it.
         /// </summary>
-        private static bool OpenLink(string host, string port)
+        internal static bool OpenLink(string host, string port)
         {
             ComModule.loadConfig(host.Contains(":") ? "IPV6" : "IPV4", host, port, "248");
             CommunicationPorts.PortDefinition.ComPort link = ComModule.ComComponent.PortManager;

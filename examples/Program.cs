@@ -44,5 +44,9 @@ namespace Examples
                     return 2;
             }
         }
+
+        /// <summary>The bytes of a hex string, two digits a byte.</summary>
+        internal static byte[] Hex(string hex) =>
+            Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(2 * i, 2), 16)).ToArray();
     }
 }

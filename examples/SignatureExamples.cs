@@ -74,7 +74,7 @@ namespace Examples
                 Console.Error.WriteLine("usage: fwsig <signer.cer> <hash-hex> <sig-file>");
                 return 2;
             }
-            byte[] hash = Enumerable.Range(0, args[1].Length / 2).Select(i => Convert.ToByte(args[1].Substring(2 * i, 2), 16)).ToArray();
+            byte[] hash = Program.Hex(args[1]);
             HashAlgorithmName name = hash.Length == 20 ? HashAlgorithmName.SHA1 : hash.Length == 48 ? HashAlgorithmName.SHA384 : hash.Length == 64 ? HashAlgorithmName.SHA512 : HashAlgorithmName.SHA256;
             try
             {

@@ -15,16 +15,12 @@ namespace ATVLib
     {
         private static readonly int[] StandardRates = { 19200, 9600, 38400, 57600, 115200, 4800 };
 
-        private readonly byte[] publicCert;
-        private readonly byte[] privateCert;
         private System.IO.Ports.SerialPort serialPort;
         private bool opened;
         private bool locating;
 
         public ATVDevice(byte[] publicCert, byte[] privateCert)
         {
-            this.publicCert = publicCert;
-            this.privateCert = privateCert;
         }
 
         public string ComPort { get; set; }

@@ -6,18 +6,15 @@ namespace BrightIdeasSoftware
 {
     public class CellClickEventArgs : EventArgs
     {
-        public CellClickEventArgs(OLVListItem item, int rowIndex, int columnIndex)
+        public CellClickEventArgs(OLVListItem item, int rowIndex)
         {
             Item = item;
             RowIndex = rowIndex;
-            ColumnIndex = columnIndex;
         }
 
         public OLVListItem Item { get; private set; }
 
         public int RowIndex { get; private set; }
-
-        public int ColumnIndex { get; private set; }
     }
 
     public class FormatRowEventArgs : EventArgs

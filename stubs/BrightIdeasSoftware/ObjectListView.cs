@@ -51,18 +51,6 @@ namespace BrightIdeasSoftware
                 OLVListItem item = FocusedItem as OLVListItem;
                 return item == null ? null : item.RowObject;
             }
-            set
-            {
-                foreach (OLVListItem item in Items)
-                {
-                    if (Equals(item.RowObject, value))
-                    {
-                        item.Focused = true;
-                        item.Selected = true;
-                        return;
-                    }
-                }
-            }
         }
 
         public void BeginInit()
@@ -178,7 +166,7 @@ namespace BrightIdeasSoftware
             int columnIndex = ColumnAt(e.X);
             OLVColumn column = columnIndex >= 0 ? Columns[columnIndex] as OLVColumn : null;
             if (column != null && column.IsButton)
-                ButtonClick?.Invoke(this, new CellClickEventArgs(item, item.Index, columnIndex));
+                ButtonClick?.Invoke(this, new CellClickEventArgs(item, item.Index));
         }
 
         /// <summary>

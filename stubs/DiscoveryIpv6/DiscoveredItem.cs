@@ -4,10 +4,6 @@ namespace DiscoveryIpv6
 {
     public class DiscoveredItem : IDiscoveredItem
     {
-        public DiscoveredItem()
-        {
-        }
-
         public DiscoveredItem(string ipv6AddrIntId, string macAddress, string deviceName, string commRef, string applicationName, string softwareVersion)
         {
             IPv6AddrIntID = ipv6AddrIntId;

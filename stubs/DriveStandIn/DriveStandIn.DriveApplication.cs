@@ -48,7 +48,6 @@ namespace StandIn
         public class DriveSession
         {
             public byte Id;
-            public ushort Requester;
             public ushort Timeout;
             public DateTime Opened;
             public DateTime LastSeen;
@@ -176,7 +175,7 @@ namespace StandIn
             {
                 nextSession++;
             }
-            var session = new DriveSession { Id = nextSession++, Requester = Word(pdu, 2), Timeout = Word(data, 0), Opened = DateTime.UtcNow, LastSeen = DateTime.UtcNow };
+            var session = new DriveSession { Id = nextSession++, Timeout = Word(data, 0), Opened = DateTime.UtcNow, LastSeen = DateTime.UtcNow };
             Sessions[session.Id] = session;
             return new byte[] { 0, session.Id, data[0], data[1] };
         }

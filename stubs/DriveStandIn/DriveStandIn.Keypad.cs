@@ -23,7 +23,7 @@ namespace StandIn
                 case 0x0B:
                     KeypadKeys.Add(pdu[2]);
                     return new byte[] { pdu[0], 0x0B };
-                default: return new byte[] { (byte)(pdu[0] | 0x80), 0x01 };
+                default: return Exception(pdu[0], IllegalFunction);
             }
         }
     }

@@ -41,8 +41,6 @@ namespace StandIn
         public bool SecurityEnabled { get; set; }
         /// <summary>How often the drive was asked to locate itself (blink).</summary>
         public int LocateCount { get; set; }
-        /// <summary>The unit id of the request being answered.</summary>
-        public byte CurrentUnit { get; private set; }
         /// <summary>Held while a request is answered; take it to change the state from outside.</summary>
         public object Sync { get; } = new object();
 
@@ -175,7 +173,6 @@ namespace StandIn
                     byte[] reply;
                     lock (Sync)
                     {
-                        CurrentUnit = header[6];
                         try
                         {
                             reply = Dispatch(pdu);

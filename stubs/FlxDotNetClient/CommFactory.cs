@@ -1,5 +1,5 @@
 // Stand-in for the licence server client library (FlxDotNetClient), transport side. The licence
-// server is not available: the channel connects to nothing (the URL is only kept) and every
+// server is not available: the channel connects to nothing and every
 // message gets no answer, so SendBinaryMessage always returns a null response.
 using System;
 
@@ -14,18 +14,11 @@ namespace FlxDotNetClient
     {
         public static IComm Create(string serverUrl)
         {
-            return new UnansweredComm(serverUrl);
+            return new UnansweredComm();
         }
 
         private sealed class UnansweredComm : IComm
         {
-            private readonly string serverUrl;
-
-            public UnansweredComm(string serverUrl)
-            {
-                this.serverUrl = serverUrl;
-            }
-
             public void SendBinaryMessage(byte[] request, out byte[] response)
             {
                 response = null;

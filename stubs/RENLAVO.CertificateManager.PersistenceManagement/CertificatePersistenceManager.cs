@@ -24,20 +24,14 @@ namespace RENLAVO.CertificateManager.PersistenceManagement
         public uint Initialize(string identifier, string basePath)
         {
             this.basePath = basePath;
-            return !string.IsNullOrEmpty(identifier) && Directory.Exists(basePath) ? 1u : 0u;
+            return Directory.Exists(basePath) ? 1u : 0u;
         }
 
         public byte[] DecryptDTMEssentialKey(string certPath, string identifier) =>
-            ReadFile(Path.Combine(certPath ?? basePath ?? string.Empty, EssentialKeyFileName));
+            ReadFile(Path.Combine(certPath, EssentialKeyFileName));
 
-        public byte[] DecryptCertificateFile(string fileName, bool flag)
-        {
-            if (string.IsNullOrEmpty(fileName))
-            {
-                return null;
-            }
-            return ReadFile(Path.IsPathRooted(fileName) || basePath == null ? fileName : Path.Combine(basePath, fileName));
-        }
+        public byte[] DecryptCertificateFile(string fileName, bool flag) =>
+            ReadFile(Path.IsPathRooted(fileName) || basePath == null ? fileName : Path.Combine(basePath, fileName));
 
         private static byte[] ReadFile(string path) => File.Exists(path) ? File.ReadAllBytes(path) : null;
     }

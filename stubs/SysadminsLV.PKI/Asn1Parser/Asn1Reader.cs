@@ -45,7 +45,7 @@ namespace SysadminsLV.Asn1Parser
             return true;
         }
 
-        public bool MoveNextCurrentLevel()
+        private bool MoveNextCurrentLevel()
         {
             int next = this.End;
             if ((this.parentEnds.Count > 0 && next >= this.parentEnds.Peek()) || next >= this.rawData.Length)

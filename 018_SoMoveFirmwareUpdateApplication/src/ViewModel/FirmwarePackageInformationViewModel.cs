@@ -59,9 +59,8 @@ namespace SoMove.FirmwareUpdateApplication.ViewModel
         /// <param name="isCompatible">Whether the package can update the connected drive.</param>
         public void PopulateFirmwarePackageInformation(bool isCompatible)
         {
-            List<ATVFirmwareUpdate_Interface.VersionInfo> packageVersions = null;
-            _atvFirmwareUpdateToolKitInstance?.ReadVersions(out _, out packageVersions);
-            List<ATVFirmwareUpdate_Interface.VersionInfo> packageItems = packageVersions?.Where(item => item != null).ToList() ?? new List<ATVFirmwareUpdate_Interface.VersionInfo>();
+            _atvFirmwareUpdateToolKitInstance.ReadVersions(out _, out List<ATVFirmwareUpdate_Interface.VersionInfo> packageVersions);
+            List<ATVFirmwareUpdate_Interface.VersionInfo> packageItems = packageVersions.Where(item => item != null).ToList();
 
             FirmwarePackageInformation = new FirmwarePackageInformationModel
             {

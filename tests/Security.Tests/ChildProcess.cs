@@ -5,7 +5,8 @@ using System.IO;
 namespace Security.Tests
 {
     /// <summary>
-    /// Runs a built exe of the solution as a child process under mono and collects its output.
+    /// Runs a built exe of the solution as a child process under mono and collects its output. A
+    /// child still running after a minute is killed, so a hang fails the test.
     /// </summary>
     internal static class ChildProcess
     {
@@ -24,9 +25,13 @@ namespace Security.Tests
             using (var process = Process.Start(info))
             {
                 var output = process.StandardOutput.ReadToEndAsync();
-                var error = process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                return (process.ExitCode, output.Result, error);
+                var error = process.StandardError.ReadToEndAsync();
+                if (!process.WaitForExit(60000))
+                {
+                    process.Kill();
+                    process.WaitForExit();
+                }
+                return (process.ExitCode, output.Result, error.Result);
             }
         }
     }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization;
-using System.Threading;
 using ExternalApplicationModel;
 using ExternalApplicationModel.Handlers;
 using Xunit;

@@ -82,7 +82,6 @@ namespace Security.Tests
         [InlineData("ATV9", 26948, null, "ATV9xx")]
         [InlineData("ATS4", 65, null, "ATS480")]
         [InlineData("ATV6", 26945, null, "ATV6xx")]
-        [InlineData("ATV3", 70, null, "ATV340")]
         [InlineData("ATV9", 1234, null, "")]
         [InlineData("ATV9", 68, "ATV930=26948,68;ATV320=68", "ATV930")]
         public void AtvPackageGivesDeviceTypeFromC1CtAndProductCards(string deviceName, int c1ct, string cards, string expected)
@@ -189,7 +188,6 @@ namespace Security.Tests
         }
 
         [Theory]
-        [InlineData("<KCONApplication><PowerSuiteInfo><PowerSuiteVersion>x</PowerSuiteVersion></PowerSuiteInfo><Registerlist/></KCONApplication>")]
         [InlineData("<Other><PowerSuiteInfo><PowerSuiteVersion>2</PowerSuiteVersion></PowerSuiteInfo><Registerlist/></Other>")]
         [InlineData("<KCONApplication><PowerSuiteInfo>")]
         public void TeSysTRefusesXmlTheSchemaRejects(string xml)

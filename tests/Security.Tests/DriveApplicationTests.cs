@@ -32,9 +32,7 @@ namespace Security.Tests
         {
             drive.Start();
             ComModule.ComComponent = null;
-            ComModule.loadConfig("IPV4", "127.0.0.1", drive.Port.ToString(), "248");
-            ComModule.ComComponent.ModbusManager.SetComPortAsActive(ComModule.ComComponent.PortManager);
-            ComModule.ComComponent.PortManager.OpenPort();
+            ModbusServicesTests.Link(drive.Port);
             app = new ApplicationFunctions();
         }
 
@@ -206,12 +204,12 @@ namespace Security.Tests
             var counter = (TextBox)monitor.Controls.Find("textBoxRqCount", true).Single();
 
             start.PerformClick();
-            Assert.True(PumpUntil(() => cell("1-5") == "Running" && cell("1-10") == "1591" && cell("1-11") == "123.4 " && counter.Text.Length > 0));
+            Assert.True(ModbusServicesTests.PumpUntil(() => cell("1-5") == "Running" && cell("1-10") == "1591" && cell("1-11") == "123.4 " && counter.Text.Length > 0));
 
             stop.PerformClick();
-            PumpUntil(() => false, 600);
+            ModbusServicesTests.PumpUntil(() => false, 600);
             string count = counter.Text;
-            PumpUntil(() => false, 1000);
+            ModbusServicesTests.PumpUntil(() => false, 1000);
             Assert.Equal(count, counter.Text);
 
             // closing the form while it polls ends the polling instead of the process
@@ -221,9 +219,9 @@ namespace Security.Tests
             try
             {
                 start.PerformClick();
-                Assert.True(PumpUntil(() => counter.Text != count));
+                Assert.True(ModbusServicesTests.PumpUntil(() => counter.Text != count));
                 form.Close();
-                PumpUntil(() => false, 1000);
+                ModbusServicesTests.PumpUntil(() => false, 1000);
             }
             finally
             {
@@ -232,34 +230,13 @@ namespace Security.Tests
             Assert.Empty(crashes);
         }
 
-        private static bool PumpUntil(Func<bool> done, int timeoutMs = 15000)
-        {
-            DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            while (!done() && DateTime.UtcNow < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            return done();
-        }
-
         [Fact]
-        public async Task DriveVerb_KillEndsTheWorkerSoTheProgramExits()
+        public void DriveVerb_KillEndsTheWorkerSoTheProgramExits()
         {
-            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Examples.exe") + "\" drive 127.0.0.1 " + drive.Port + " session")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            };
-            using (Process process = Process.Start(info))
-            {
-                Task<string> output = process.StandardOutput.ReadToEndAsync();
-                bool exited = process.WaitForExit(60000);
-                if (!exited)
-                    process.Kill();
-                Assert.True(exited, "the program did not exit");
-                Assert.Contains("sessions open: 1", await output);
-            }
+            var (exitCode, output, _) = ChildProcess.Run("Examples.exe", "drive 127.0.0.1 " + drive.Port + " session");
+
+            Assert.Equal(0, exitCode);
+            Assert.Contains("sessions open: 1", output);
             Assert.Empty(drive.Sessions);
         }
     }

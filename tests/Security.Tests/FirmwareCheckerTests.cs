@@ -281,6 +281,7 @@ namespace Security.Tests
             string[] subjects = FirmwareChecker.ExtractCertificateFromCMS(cms).Cast<X509Certificate2>().Select(c => c.Subject).OrderBy(s => s).ToArray();
 
             Assert.Equal(new[] { "CN=EC master 2, O=Test", "SERIALNUMBER=7, CN=EC signer, O=Test" }, subjects);
+            Assert.Throws<CryptographicException>(() => FirmwareChecker.ExtractCertificateFromCMS(new byte[] { 1, 2, 3 }));
         }
 
         [Theory]
@@ -296,7 +297,6 @@ namespace Security.Tests
             CryptographicException e = Assert.Throws<CryptographicException>(() => checker.ValidateFirmware(cms, null, InputDataType.EnvelopedData));
 
             Assert.Equal(message, e.Message);
-            Assert.Throws<CryptographicException>(() => FirmwareChecker.ExtractCertificateFromCMS(new byte[] { 1, 2, 3 }));
         }
 
         [Fact]

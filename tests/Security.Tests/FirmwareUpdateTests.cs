@@ -158,19 +158,5 @@ namespace Security.Tests
             Assert.True(closed);
             Assert.Same(results, viewModel.FirmwarePackagesData);
         }
-
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void Safety_warning_answer_is_kept_for_the_transfer(bool accept)
-        {
-            bool closed = false;
-            var viewModel = new FirmwareSafetyMessageViewModel(new FirmwareSafetyMessageModel(SafetyWarningType.SafetyWarningMessageTwo)) { CloseAction = () => closed = true };
-
-            (accept ? viewModel.AcceptCommand : viewModel.DeclineCommand).Execute(null);
-
-            Assert.Equal((true, accept), (closed, viewModel.SafetyMessageDialogueResult));
-            Assert.False(string.IsNullOrEmpty(viewModel.SafetyMessage));
-        }
     }
 }

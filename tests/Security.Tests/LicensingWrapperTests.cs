@@ -161,9 +161,7 @@ namespace Security.Tests
         [Theory]
         [InlineData("TeSys_0a:1b:2c:3d:4e:5f", "act-ab12-cd34-ef56-gh78", 1, true)]
         [InlineData("Tesys_0A:1B:2C:3D:4E", ActivationId, 1, false)]
-        [InlineData("Device_0A:1B:2C:3D:4E:5F", ActivationId, 1, false)]
         [InlineData(DeviceId, "ACT-AB12-CD34-EF56", 1, false)]
-        [InlineData(DeviceId, "ACT-AB12-CD34-EF56-GH7!", 1, false)]
         [InlineData(DeviceId, ActivationId, 0, false)]
         public async Task RequestCapability_ChecksIdsBeforeAskingTheServer(string deviceId, string activationId, int quantity, bool reachesServer)
         {

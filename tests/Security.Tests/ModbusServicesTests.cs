@@ -42,7 +42,7 @@ namespace Security.Tests
         }
 
         /// <summary>Makes a TCP link to the drive ComModule's active link and opens it.</summary>
-        private static void Link(int port)
+        internal static void Link(int port)
         {
             ComModule.loadConfig("IPV4", "127.0.0.1", port.ToString(), "248");
             ComModule.ComComponent.ModbusManager.SetComPortAsActive(ComModule.ComComponent.PortManager);
@@ -72,7 +72,7 @@ namespace Security.Tests
             return form;
         }
 
-        private static bool PumpUntil(Func<bool> done, int timeoutMs = 15000)
+        internal static bool PumpUntil(Func<bool> done, int timeoutMs = 15000)
         {
             var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
             while (!done() && DateTime.UtcNow < end)

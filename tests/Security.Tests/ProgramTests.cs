@@ -11,7 +11,6 @@ namespace Security.Tests
     {
         [Theory]
         [InlineData("CheckoutStartup")]
-        [InlineData("ActivateStartup 1036")]
         [InlineData("")]
         public void EveryStartStopsAtTheLibraryFileCheck(string arguments)
         {

@@ -13,27 +13,30 @@ namespace Examples
     internal static class DecoderExamples
     {
         /// <summary>
-        /// decode &lt;file&gt; [&lt;product&gt;=&lt;code&gt;,&lt;code&gt;...]: the first decoder that accepts the
-        /// file decodes it. 009 comes last, since it accepts any existing file.
+        /// decode &lt;file&gt; [&lt;part&gt;] [&lt;product&gt;=&lt;code&gt;,&lt;code&gt;...]: the first decoder that
+        /// accepts the file decodes it, those with strict checks first; 009 comes last, since it accepts
+        /// any existing file. A named part (the device family the user picked) asks that decoder alone.
         /// </summary>
         public static int Decode(string[] args)
         {
-            if (args.Length < 1)
+            string[] parts = { "004", "013", "015", "006", "009" };
+            bool named = args.Length > 1 && !args[1].Contains("=");
+            if (args.Length < 1 || named && Array.IndexOf(parts, args[1]) < 0)
             {
-                Console.Error.WriteLine("usage: decode <file> [<product>=<code>,<code>...]");
+                Console.Error.WriteLine("usage: decode <file> [004|006|009|013|015] [<product>=<code>,<code>...]");
                 return 2;
             }
             var atv = new ATVProcessDecoder.ATVProcessDecoder();
-            atv.SupportedProductCards = args.Skip(1).Select(a => a.Split('='))
+            atv.SupportedProductCards = args.Skip(named ? 2 : 1).Select(a => a.Split('='))
                 .ToDictionary(p => p[0], p => p[1].Split(',').ToList());
             var decoders = new List<IPS2FileDecoder>
             {
                 atv,
-                new TeSysUPS2Decoder.TeSysUPS2FileDecoder(),
                 new TeSysTPS2Decoder.TeSysTPS2FileDecoder(),
                 new TeSysTeraFileDecoder.TeSysTeraFileDecoder(),
+                new TeSysUPS2Decoder.TeSysUPS2FileDecoder(),
                 new ATV212PCSoftConfRecovery.ATV212PCSoftRecovery(),
-            };
+            }.Where((d, i) => !named || parts[i] == args[1]);
             foreach (IPS2FileDecoder decoder in decoders)
             {
                 if (decoder.CanDecodePS2File(args[0], out string deviceType))

@@ -186,6 +186,10 @@ namespace Security.Tests
             IList<MSMonitorDataObj> data = app.MSMonitorService(1);
             Assert.Equal(new[] { "3201 OK Reg16 False 4660 0", "3202 OK Num16 True 1234 1", "3204 OK Num32 True 70000 0" },
                 data.Select(d => $"{d.m_adl} {d.m_result} {d.m_type} {d.m_signed} {d.m_value} {d.m_valueDot}"));
+            // signed values keep their sign
+            drive.SetParameterValue(3202, 0xFF38);
+            drive.SetParameterValue(3204, 0xFFFFFFF6);
+            Assert.Equal(new[] { "4660", "-200", "-10" }, app.MSMonitorService(1).Select(d => d.m_value));
             // device 5 is not the drive
             Assert.Null(app.MSMonitorService(5));
         }

@@ -80,7 +80,7 @@ namespace DriveApplication.DASObjects
                             case 1: // U16 Fixed Point
                                 MSMonitorDataNum16 paramMonitoringDataNum16 = Structure.DeserializeStruct<MSMonitorDataNum16>(dataBuffer, position);
                                 position += Marshal.SizeOf(typeof(MSMonitorDataNum16));
-                                paramMonitoringDataRespLocObj.m_value = Convert.ToString(paramMonitoringDataNum16.value);
+                                paramMonitoringDataRespLocObj.m_value = paramMonitoringDataRespLocObj.m_signed ? Convert.ToString((Int16)paramMonitoringDataNum16.value) : Convert.ToString(paramMonitoringDataNum16.value);
                                 paramMonitoringDataRespLocObj.m_valueDot = paramMonitoringDataNum16.valueDot;
                                 nbUnitToAnalyse = paramMonitoringDataNum16.valueUnitSize;
                                 retLoc &= true;
@@ -89,7 +89,7 @@ namespace DriveApplication.DASObjects
                             case 2: // U32 Fixed Point
                                 MSMonitorDataNum32 paramMonitoringDataNum32 = Structure.DeserializeStruct<MSMonitorDataNum32>(dataBuffer, position);
                                 position += Marshal.SizeOf(typeof(MSMonitorDataNum32));
-                                paramMonitoringDataRespLocObj.m_value = Convert.ToString(paramMonitoringDataNum32.value);
+                                paramMonitoringDataRespLocObj.m_value = paramMonitoringDataRespLocObj.m_signed ? Convert.ToString((Int32)paramMonitoringDataNum32.value) : Convert.ToString(paramMonitoringDataNum32.value);
                                 paramMonitoringDataRespLocObj.m_valueDot = paramMonitoringDataNum32.valueDot;
                                 nbUnitToAnalyse = paramMonitoringDataNum32.valueUnitSize;
                                 retLoc &= true;

@@ -15,20 +15,24 @@ namespace Examples
     /// </summary>
     internal static class SignatureExamples
     {
-        /// <summary>fwcheck &lt;master.cer&gt; &lt;rbc&gt; &lt;cms&gt; [&lt;data&gt;]: validates a DER CMS (attached, or detached over the data file).</summary>
+        /// <summary>fwcheck &lt;master.cer&gt; &lt;rbc&gt; &lt;cms&gt; [&lt;data&gt;|-] [&lt;tsa-root.cer&gt;]: validates a DER CMS (attached, or detached over the data file), checking timestamp tokens against the given root.</summary>
         public static int FwCheck(string[] args)
         {
             if (args.Length < 3)
             {
-                Console.Error.WriteLine("usage: fwcheck <master.cer> <rbc> <cms.der> [<data>]");
+                Console.Error.WriteLine("usage: fwcheck <master.cer> <rbc> <cms.der> [<data>|-] [<tsa-root.cer>]");
                 return 2;
             }
             FirmwareChecker checker = new FirmwareChecker(new X509Certificate2(args[0]), int.Parse(args[1]), ChainVerificationPolicy.None);
+            if (args.Length > 4)
+            {
+                checker.TimestampCA = new X509Certificate2(args[4]);
+            }
             int result = 0;
             try
             {
                 byte[] cms = File.ReadAllBytes(args[2]);
-                if (args.Length > 3)
+                if (args.Length > 3 && args[3] != "-")
                 {
                     using (FileStream data = File.OpenRead(args[3]))
                     {

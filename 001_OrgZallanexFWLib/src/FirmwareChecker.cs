@@ -166,8 +166,8 @@ namespace Org.Zallanex.FWLib
 
             if (this.MasterCertificate != null)
             {
-                // After ValidateCMS, chain holds the chain of the last SignerInfo processed. It is
-                // null when there were no signers, which is rejected here.
+                // After ValidateCMS, chain holds the chain of the last SignerInfo processed. A CMS
+                // with no signers has already been refused there.
                 if ((chain == null) || (chain.Length < 2) || !chain[1].RawData.SequenceEqual(this.MasterCertificate.RawData))
                 {
                     throw new SecurityException("Signature certificate not issued by master certificate");

@@ -92,6 +92,12 @@ namespace Org.Zallanex.FWLib
                     Trace.TraceInformation("  " + c.Subject);
                 }
 
+                if (!cms.SignerInfos.Cast<PkcsSignerInfo>().Any())
+                {
+                    throw new System.Security.Cryptography.CryptographicException("Invalid CMS (no SignerInfo)");
+                }
+
+                long dataStart = (data != null && data.CanSeek) ? data.Position : 0;
                 foreach (PkcsSignerInfo si in cms.SignerInfos)
                 {
                     X509Certificate2 cert = (new PkcsSignerInfo(si.RawData, certificates)).Certificate;
@@ -102,6 +108,11 @@ namespace Org.Zallanex.FWLib
 
                     HashAlgorithm hashalgo = HashAlgorithm.Create(si.HashAlgorithm.AlgorithmId.FriendlyName);
                     byte[] hash = null;
+
+                    if (datatype != InputDataType.EnvelopedData && data != null && data.CanSeek)
+                    {
+                        data.Position = dataStart;
+                    }
 
                     switch (datatype)
                     {

@@ -71,10 +71,17 @@ namespace ExternalApplicationModel.Handlers
             try
             {
                 // Clear runs after the loop because changing the dictionary during foreach throws.
-                // A failure partway keeps every entry.
+                // A failure for one entry does not stop the others, and every entry is cleared.
                 foreach (KeyValuePair<string, Process> currentProcess in _currentActiveProcess)
                 {
-                    KillProcess(currentProcess.Key, currentProcess.Value);
+                    try
+                    {
+                        KillProcess(currentProcess.Key, currentProcess.Value);
+                    }
+                    catch (Exception)
+                    {
+                        //whatever exception occur here, it's not worth to show to end user
+                    }
                 }
                 _currentActiveProcess.Clear();
             }

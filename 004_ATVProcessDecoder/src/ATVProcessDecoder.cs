@@ -147,7 +147,10 @@ namespace ATVProcessDecoder
                             if (!_dictionaryOfUploadedFilesAndData.ContainsKey(filename))
                             {
                                 byte[] localFileData = new byte[zipEntry.UncompressedSize];
-                                zipStreamAssetFile.Read(localFileData, 0, (int)zipEntry.UncompressedSize);
+                                int totalRead = 0;
+                                int bytesRead;
+                                while (totalRead < localFileData.Length && (bytesRead = zipStreamAssetFile.Read(localFileData, totalRead, localFileData.Length - totalRead)) > 0)
+                                    totalRead += bytesRead;
                                 _dictionaryOfUploadedFilesAndData.Add(filename, localFileData);
                             }
                         }

@@ -20,6 +20,10 @@ namespace ExcelConfiguratorReader
         /// </summary>
         private IApplication _application;
         /// <summary>
+        /// Syncfusion excel engine that owns the application object
+        /// </summary>
+        private ExcelEngine _excelEngine;
+        /// <summary>
         /// Syncfusion excel active worksheet
         /// </summary>
         public IWorksheet ActiveWorkSheet { get; private set; }
@@ -58,10 +62,8 @@ namespace ExcelConfiguratorReader
 
         private void InitialiseEngine()
         {
-            using (ExcelEngine excelEngine = new ExcelEngine())
-            {
-                _application = excelEngine.Excel;
-            }
+            _excelEngine = new ExcelEngine();
+            _application = _excelEngine.Excel;
         }
     }
 }

@@ -106,8 +106,9 @@ namespace ModbusHelper
                             // response arrives.
                             isAvaialble = true;
                             m_TCPClient.Client.ReceiveTimeout = 1000;
-                            // A receive timeout raises SocketException; only ConnectionReset is
-                            // acted on, and every other socket error returns E_TIMEOUT.
+                            // A receive timeout raises SocketException with TimedOut, or WouldBlock on
+                            // Mono; a timeout and ConnectionReset are acted on, and every socket error
+                            // returns E_TIMEOUT.
                             int rxCnt = m_TCPClient.Client.Receive(rxBuff);
                             if (rxCnt < MBAP_SIZE)
                             {
@@ -135,6 +136,13 @@ namespace ModbusHelper
                             {
                                 isAvaialble = false;
                             }
+                        }
+                        else if (e.SocketErrorCode == SocketError.TimedOut || e.SocketErrorCode == SocketError.WouldBlock)
+                        {
+                            // A late reply would be read by the next request, so the connection
+                            // is dropped and the next request opens a fresh one.
+                            m_TCPClient.Close();
+                            m_TCPClient = null;
                         }
                     }
                     catch (Exception e)
@@ -217,7 +225,11 @@ namespace ModbusHelper
         /// </summary>
         public void Dispose()
         {
-            // Only the reference is cleared here; Close is the method that shuts the socket down.
+            // The TCP client and its socket are closed and the reference is cleared.
+            if (m_TCPClient != null)
+            {
+                m_TCPClient.Close();
+            }
             m_TCPClient = null;
         }
     }

@@ -193,6 +193,58 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ReadNWords_AfterATimeout_IsNotAnsweredByTheLateReply()
+        {
+            // a device that answers the first read with 1 only once the client has given up on it, and later reads with 2
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var device = new Thread(() =>
+            {
+                byte value = 1;
+                try
+                {
+                    while (true)
+                    {
+                        using (var socket = listener.AcceptSocket())
+                        {
+                            socket.ReceiveTimeout = 5000;
+                            while (socket.Receive(new byte[256]) > 0)
+                            {
+                                // the late answer waits for the next request on this connection, or for its close
+                                while (value == 1 && !socket.Poll(100000, SelectMode.SelectRead))
+                                {
+                                }
+                                if (value > 1 || socket.Available > 0)
+                                {
+                                    socket.Send(new byte[] { 0, 0, 0, 0, 0, 5, 248, 3, 2, 0, value });
+                                }
+                                value++;
+                            }
+                        }
+                    }
+                }
+                catch (SocketException)
+                {
+                }
+            }) { IsBackground = true };
+            device.Start();
+            var client = new ModbusClient("127.0.0.1", (ushort)((IPEndPoint)listener.LocalEndpoint).Port);
+            try
+            {
+                Assert.Equal(ModbusRequest.EResult.E_TIMEOUT, client.SendRequest(new ModbusRequestReadNWords(248, 0, 1)));
+                var read = new ModbusRequestReadNWords(248, 0, 1);
+                Assert.Equal(ModbusRequest.EResult.E_OK, client.SendRequest(read));
+                Assert.Equal(new ushort[] { 2 }, read.Values);
+            }
+            finally
+            {
+                client.Close();
+                listener.Stop();
+                device.Join(5000);
+            }
+        }
+
+        [Fact]
         public void NoServerListening_GivesETimeout()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

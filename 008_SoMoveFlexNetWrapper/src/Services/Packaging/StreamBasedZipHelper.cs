@@ -129,7 +129,8 @@ namespace SoMoveFlexNetWrapper.Services.Packaging
             }
             catch (Exception)
             {
-                // Copy operation is best-effort; continue with next entry
+                // Copy failures propagate so the caller does not produce a partial archive
+                throw;
             }
         }
 

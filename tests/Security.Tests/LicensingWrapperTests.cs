@@ -105,7 +105,9 @@ namespace Security.Tests
         [InlineData("other", false, false, "Signer certificate is not among the trusted certificates.")]
         [InlineData("signer", true, false, "CMS signature verification failed")]
         [InlineData("signer", false, true, "Signer certificate thumbprint not in allowed list")]
-        public void CmsSignature_TrustsOnlyTheConfiguredSigner(string trusted, bool tamper, bool pinOther, string expectedError)
+        [InlineData("other", false, false, "Chain does not terminate at a trusted root", true)]
+        [InlineData("signer", false, false, null, true)]
+        public void CmsSignature_TrustsOnlyTheConfiguredSigner(string trusted, bool tamper, bool pinOther, string expectedError, bool allowUnknownCa = false)
         {
             X509Certificate2 other = new X509Certificate2(File.ReadAllBytes(Path.Combine(DataDir, "other.cer")));
             byte[] payload = Payload();
@@ -116,6 +118,12 @@ namespace Security.Tests
             }
             string package = WriteZip("signed.zip", ("TeSys_Interface.zip", payload), ("signed.bin", signature));
             CmsChainValidationPolicy policy = pinOther ? CmsChainValidationPolicy.StrictProduction(new[] { other.Thumbprint }) : null;
+            if (allowUnknownCa)
+            {
+                // the chain may end at a root outside the machine store, which must then be a trusted one
+                policy = CmsChainValidationPolicy.OfflineDeterministic();
+                policy.VerificationFlags = X509VerificationFlags.AllowUnknownCertificateAuthority;
+            }
             var validator = new CmsPackageSignatureValidator(Trust(trusted == "signer" ? Signer() : other), null, policy);
 
             CmsSignatureValidationResult result = validator.ValidatePackage(package);

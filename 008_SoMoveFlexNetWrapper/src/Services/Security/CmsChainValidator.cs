@@ -229,6 +229,12 @@ namespace SoMoveFlexNetWrapper.Services.Security
                     shouldContinueValidation = rootPinningValid;
                 }
 
+                if (shouldContinueValidation)
+                {
+                    bool trustAnchorValid = this.ApplyTrustAnchorPolicy(chain, result);
+                    shouldContinueValidation = trustAnchorValid;
+                }
+
                 // ChainElements is filled in only here, after every check has passed.
                 if (shouldContinueValidation)
                 {
@@ -410,6 +416,47 @@ namespace SoMoveFlexNetWrapper.Services.Security
             }
 
             return passed;
+        }
+
+        /// <summary>
+        /// A chain that the platform does not trust on its own must end at one of the supplied
+        /// trusted roots.
+        /// </summary>
+        private bool ApplyTrustAnchorPolicy(X509Chain chain, CmsChainValidationResult result)
+        {
+            bool needsSuppliedRoot = false;
+            foreach (X509ChainStatus chainStatus in chain.ChainStatus)
+            {
+                if ((chainStatus.Status & (X509ChainStatusFlags.UntrustedRoot | X509ChainStatusFlags.PartialChain)) != 0)
+                {
+                    needsSuppliedRoot = true;
+                }
+            }
+
+            if (!needsSuppliedRoot)
+            {
+                return true;
+            }
+
+            X509Certificate2 rootCert = GetRootCertificate(chain);
+            string rootThumbprint = NormalizeThumbprint(rootCert?.Thumbprint);
+            bool isSuppliedRoot = false;
+            foreach (X509Certificate2 trustedRoot in this.trustedRoots)
+            {
+                if (rootThumbprint.Length > 0 && string.Equals(NormalizeThumbprint(trustedRoot.Thumbprint), rootThumbprint, StringComparison.OrdinalIgnoreCase))
+                {
+                    isSuppliedRoot = true;
+                }
+            }
+
+            if (!isSuppliedRoot)
+            {
+                result.IsValid = false;
+                result.ErrorMessage = "Chain does not terminate at a trusted root: " + rootThumbprint;
+                result.DiagnosticMessages.Add(result.ErrorMessage);
+            }
+
+            return isSuppliedRoot;
         }
 
         /// <summary>

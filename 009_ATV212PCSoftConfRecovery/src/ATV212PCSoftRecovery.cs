@@ -77,18 +77,19 @@ namespace ATV212PCSoftConfRecovery
             XmlWriterSettings settings = new XmlWriterSettings();
             settings.Indent = true;
 
-            XmlWriter writer = XmlWriter.Create(filePath, settings);
+            using (XmlWriter writer = XmlWriter.Create(filePath, settings))
+            {
+                // Null identifiers give a bare DOCTYPE naming the root.
+                writer.WriteDocType("PCSoftFileRecovery", null, null, null);           
+                writer.WriteStartElement("ATV212");
+                // WriteString escapes markup characters, so the drive file's text is stored as the
+                // element's character data.
+                writer.WriteString(fileContent);
+                writer.WriteEndElement();
 
-            // Null identifiers give a bare DOCTYPE naming the root.
-            writer.WriteDocType("PCSoftFileRecovery", null, null, null);           
-            writer.WriteStartElement("ATV212");
-            // WriteString escapes markup characters, so the drive file's text is stored as the
-            // element's character data.
-            writer.WriteString(fileContent);
-            writer.WriteEndElement();
-
-            writer.Flush();
-            writer.Close();          
+                writer.Flush();
+                writer.Close();          
+            }
         }
 
         #endregion

@@ -330,7 +330,7 @@ namespace FileManager.FileManagerRemote.RemoteServer
                 Int32 fileNameSize = ReadFileSize(directory, fileName);
 
                 // The buffer is sized from the listing. If the file yields more bytes than that,
-                // BlockCopy throws ArgumentException.
+                // the buffer grows to fit them.
                 outputBuffer = new byte[fileNameSize];
 
 
@@ -347,6 +347,9 @@ namespace FileManager.FileManagerRemote.RemoteServer
                     // With an item size of 1, the count returned equals the number of bytes in
                     // bufferData.
                     readBytes = (Int32)FileRead(ref bufferData, 1, BUFFER_SIZE, srcHandle);
+
+                    if (writtenBytes + readBytes > outputBuffer.Length)
+                        Array.Resize(ref outputBuffer, writtenBytes + readBytes);
 
                     Buffer.BlockCopy((byte[])bufferData, 0, outputBuffer, writtenBytes, readBytes);
 
@@ -394,9 +397,10 @@ namespace FileManager.FileManagerRemote.RemoteServer
                         }
                     }
 
-                    //Close file
-                    FileClose(srcHandle);
                 }
+
+                //Close file
+                FileClose(srcHandle);
                 
             }
 
@@ -654,7 +658,7 @@ namespace FileManager.FileManagerRemote.RemoteServer
 
 
                 // Seek travels as a write with subcode 2. Returns the reply's error field after a
-                // successful exchange, and 0 otherwise.
+                // successful exchange, and a non-zero error value otherwise.
                 if (WriteEntry(fileHdle.FID, 2, 0, seek, ref written, ref fileHdle.index, ref fileHdle.error))
                 {
                     return fileHdle.error;
@@ -662,10 +666,11 @@ namespace FileManager.FileManagerRemote.RemoteServer
                 else
                 {
                     Debug.WriteLine("\n Failed file seek service execution: " + fileHdle.error.ToString("X"));
+                    return fileHdle.error != 0 ? fileHdle.error : (UInt16)0x8080;
                 }
             }
 
-            return 0;
+            return 0x8080;
         }
 
 

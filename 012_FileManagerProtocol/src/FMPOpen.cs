@@ -28,7 +28,7 @@ namespace FileManagerProtocol
 			filePath += '\0';
 
 			// allocate message memory
-			byte[] frameData = new byte[filePath.Length + 1];
+			byte[] frameData = new byte[System.Text.Encoding.UTF8.GetByteCount(filePath) + 1];
             // Layout is one mode byte, then the path, then a NUL. Example: "file.txt" opened with
             // "r" gives 10 bytes: 0x01, eight path bytes, 0x00.
             frameData[0] = (byte)Array.IndexOf(accessModeList, accessMode);
@@ -36,7 +36,7 @@ namespace FileManagerProtocol
             System.Text.UTF8Encoding utf8Encoding = new System.Text.UTF8Encoding();
             byte[] utfpath = utf8Encoding.GetBytes(filePath);
             
-            Array.Copy (utfpath, 0, frameData, 1, filePath.Length);
+            Array.Copy (utfpath, 0, frameData, 1, utfpath.Length);
 			
 			return frameData;
 		}

@@ -324,14 +324,15 @@ namespace ModbusServices
             // the handler whatever the result.
             byte oldAddr = m_comModule.ModbusManager.ModbusLocalClient.ModbusAddress;
             CommunicationPorts.PortDefinition.ComPort port = null;
+            byte mdbAddr;
 
             // The branch is chosen by tab text, which must match the designer texts "Serial" and
             // "TCP/IPv4"; any other tab is treated as IPv6.
             if (tabControlMdb.SelectedTab.Text.CompareTo("Serial") == 0)
             {
-                if (CheckSerialParameters())
+                if (CheckSerialParameters() && Byte.TryParse(mdbAddrSrltextBox.Text, out mdbAddr))
                 {
-                    m_comModule.ModbusManager.ModbusLocalClient.ModbusAddress = Byte.Parse(mdbAddrSrltextBox.Text);
+                    m_comModule.ModbusManager.ModbusLocalClient.ModbusAddress = mdbAddr;
                     port = new SerialPortManager();
                     SerialPortManager tmpPort = (SerialPortManager) port;
                     tmpPort.StopBits = cboStop.Text;
@@ -344,9 +345,9 @@ namespace ModbusServices
 
             else if (tabControlMdb.SelectedTab.Text.CompareTo("TCP/IPv4") == 0)
             {
-                if (CheckIPParameters(ipv4AddrTextBox.Text, ipv4PortTextBox.Text, ipv4MdbAddrTextBox.Text))
+                if (CheckIPParameters(ipv4AddrTextBox.Text, ipv4PortTextBox.Text, ipv4MdbAddrTextBox.Text) && Byte.TryParse(ipv4MdbAddrTextBox.Text, out mdbAddr))
                 {
-                    m_comModule.ModbusManager.ModbusLocalClient.ModbusAddress = Byte.Parse(ipv4MdbAddrTextBox.Text);
+                    m_comModule.ModbusManager.ModbusLocalClient.ModbusAddress = mdbAddr;
                     port = new TCPPortManager();
                     TCPPortManager tmpPort = (TCPPortManager)port;
                     tmpPort.IPAddress = ipv4AddrTextBox.Text;
@@ -355,9 +356,9 @@ namespace ModbusServices
             }
             else
             {
-                if (CheckIPParameters(ipv6AddrTextBox.Text, ipv6PortTextBox.Text, ipv6MdbAddrTextBox.Text))
+                if (CheckIPParameters(ipv6AddrTextBox.Text, ipv6PortTextBox.Text, ipv6MdbAddrTextBox.Text) && Byte.TryParse(ipv6MdbAddrTextBox.Text, out mdbAddr))
                 {
-                    m_comModule.ModbusManager.ModbusLocalClient.ModbusAddress = Byte.Parse(ipv6MdbAddrTextBox.Text);
+                    m_comModule.ModbusManager.ModbusLocalClient.ModbusAddress = mdbAddr;
                     port = new TCPPortManager();
                     TCPPortManager tmpPort = (TCPPortManager)port;
                     tmpPort.IPAddress = ipv6AddrTextBox.Text;

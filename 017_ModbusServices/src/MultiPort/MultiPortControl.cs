@@ -109,18 +109,18 @@ namespace ModbusServices.MultiPort
             // Ports without a name never get a worker, so their slots stay null. The busy scan
             // below skips them.
             threadArray = new BackgroundWorker[manager.deviceStates.Count];
+            List<int> unnamedPorts = new List<int>();
             for (int i = 0; i < manager.deviceStates.Count; i++)
             {
                 ((EtiquetteControlSpace.EtiquetteControl)flowLayoutPanel1.Controls[i]).SubTitle = connecting;
                 String name = ((EtiquetteControlSpace.EtiquetteControl)flowLayoutPanel1.Controls[i]).getPortName();
 
                 // With no port name, the port is reported as a failed connect through the same
-                // completion handler, run synchronously with a null sender.
+                // completion handler, run synchronously with a null sender once all workers
+                // have been started.
                 if (name == null)
                 {
-                    KeyValuePair<int, bool> pair = new KeyValuePair<int, bool>(i, false);
-                    RunWorkerCompletedEventArgs rwca = new RunWorkerCompletedEventArgs(pair, null, false);
-                    BackgroundWorkerRunWorkerCompleted(null, rwca);
+                    unnamedPorts.Add(i);
                     continue;
                 }
 
@@ -136,6 +136,13 @@ namespace ModbusServices.MultiPort
                 // Each port connects on its own worker. The index goes in as the argument and
                 // comes back in the result so the right label is updated.
                 threadArray[i].RunWorkerAsync(i);
+            }
+
+            foreach (int index in unnamedPorts)
+            {
+                KeyValuePair<int, bool> pair = new KeyValuePair<int, bool>(index, false);
+                RunWorkerCompletedEventArgs rwca = new RunWorkerCompletedEventArgs(pair, null, false);
+                BackgroundWorkerRunWorkerCompleted(null, rwca);
             }
         }
         #region BackGroundWorker

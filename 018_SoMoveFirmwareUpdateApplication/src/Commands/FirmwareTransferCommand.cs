@@ -257,6 +257,8 @@ namespace SoMove.FirmwareUpdateApplication.Commands
             }
             catch (Exception)
             {
+                Mouse.OverrideCursor = null;
+                IsTransferInProgress = false;
             }
         }
 

@@ -301,6 +301,16 @@ namespace DriveApplication
         }
 
         /// <summary>
+        /// Places the decimal point valueDot digits from the right, padding with leading zeros.
+        /// </summary>
+        private static string InsertDot(string text, int valueDot)
+        {
+            bool negative = text.StartsWith("-");
+            string digits = (negative ? text.Substring(1) : text).PadLeft(valueDot + 1, '0');
+            return (negative ? "-" : "") + digits.Insert(digits.Length - valueDot, ".");
+        }
+
+        /// <summary>
         /// Clears data cells only, rows 1..12 and columns 1..11; headers in row 0 and column 0 are
         /// kept. A null Tag makes the next update treat each icon as not yet drawn.
         /// </summary>
@@ -884,9 +894,8 @@ namespace DriveApplication
                             MSMonitorDataObj msMonitorDataObj = msMonitorDataList[1];
                             // Formatting: m_valueDot is the count of digits right of the decimal
                             // point, counted from the end of the text. For example, "1234" with
-                            // m_valueDot 2 shows "12.34". m_valueDot must not exceed the text
-                            // length, including any minus sign, or Insert throws
-                            // ArgumentOutOfRangeException.
+                            // m_valueDot 2 shows "12.34". Shorter values get leading zeros, so
+                            // "5" with m_valueDot 2 shows "0.05".
                             string text;
                             string valueUnits;
 
@@ -904,7 +913,7 @@ namespace DriveApplication
                             }
 
                             // Place dot if there are decimal
-                            if (msMonitorDataObj.m_valueDot != 0) valueUnits = text.Insert(text.Length - msMonitorDataObj.m_valueDot, ".");
+                            if (msMonitorDataObj.m_valueDot != 0) valueUnits = InsertDot(text, msMonitorDataObj.m_valueDot);
                             else valueUnits = text;               
 
                             // Add units
@@ -925,7 +934,7 @@ namespace DriveApplication
                             // update MSTR
                             MSMonitorDataObj msMonitorDataObj = msMonitorDataList[2];
                             // Same formatting as MSSR: m_valueDot digits from the right take the
-                            // point, and it must not exceed the text length.
+                            // point, with leading zeros added to shorter values.
                             string text;
                             string valueUnits;
 
@@ -941,7 +950,7 @@ namespace DriveApplication
                             }
 
                             // Place dot if there are decimal
-                            if (msMonitorDataObj.m_valueDot != 0) valueUnits = text.Insert(text.Length-msMonitorDataObj.m_valueDot, ".");
+                            if (msMonitorDataObj.m_valueDot != 0) valueUnits = InsertDot(text, msMonitorDataObj.m_valueDot);
                             else valueUnits = text;
 
                             // Add units

@@ -74,10 +74,22 @@ namespace DriveApplication
                 // Reset comes before the queue check, so a Set arriving after the check leaves the
                 // event signalled and the wait returns at once.
                 requestEnqueued.Reset();
-                if (transactionQueue.Count > 0)
+                Transaction currentTransaction = null;
+                lock (queueLock)
+                {
+                    if (transactionQueue.Count > 0)
+                    {
+                        currentTransaction = transactionQueue.Dequeue();
+                        // Keeps the event signalled while more transactions are waiting.
+                        if (transactionQueue.Count > 0)
+                        {
+                            requestEnqueued.Set();
+                        }
+                    }
+                }
+                if (currentTransaction != null)
                 {
                    ///execute request
-                        Transaction currentTransaction = transactionQueue.Dequeue();
                         byte[] response =
                             ModbusDriveSvc.ProcessDriveSvcRequest(currentTransaction._request);
                         currentTransaction.NotifyOnResponse(response);
@@ -97,7 +109,10 @@ namespace DriveApplication
         }
         internal static void RegisterTransaction(Transaction currentTransaction)
         {
-            transactionQueue.Enqueue(currentTransaction);
+            lock (queueLock)
+            {
+                transactionQueue.Enqueue(currentTransaction);
+            }
             requestEnqueued.Set();
         }
 
@@ -107,6 +122,7 @@ namespace DriveApplication
         private static ManualResetEvent requestEnqueued;
         ///queque for messages
         private static Queue<Transaction> transactionQueue;
+        private static readonly object queueLock = new object();
 
         private readonly ExecuteHeartBeat delHeartBeat;
         private readonly Thread TransactionThread;

@@ -27,6 +27,11 @@ namespace ModbusServices.MessageExecutor
             var canPollingBeStarted = messageExecutor.BeforeRun();
             if (canPollingBeStarted)
             {
+                // An earlier loop that was told to stop is allowed to end before the flag is cleared.
+                if (pollingThread != null && messageExecutor.stopRequired)
+                {
+                    pollingThread.Join();
+                }
                 // Cleared before the thread starts, so a stop flag left by an earlier disconnect
                 // does not end the new loop at once.
                 messageExecutor.stopRequired = false;

@@ -59,30 +59,33 @@ namespace ModbusProtocol.ModbusServices.Polling
 
         public void ExecuteLocalService(ref ModbusMessage pollingModbusMessage)
         {
-            // A poll longer than the 3-byte header carries the answer to the held request. A
-            // header-only poll carries none.
-            if (pollingModbusMessage.Request != null && pollingModbusMessage.Request.Length > MODBUS_REQUEST_HEADER_SIZE
-                && messageDico.ContainsKey(pollingModbusMessage.portId)
-                && responseReceivedDico.ContainsKey(pollingModbusMessage.portId))
+            lock (lockDico)
             {
-                var tempModbusMessage = messageDico[pollingModbusMessage.portId];
-                // The request is cleared so that this poll and later ones reply with an empty
-                // wrapper instead of sending the request again.
-                tempModbusMessage.Request = null;
-                tempModbusMessage.Response = Decapsulate(pollingModbusMessage.Request);
-                // ModbusMessage is a struct, so the changed copy must be written back to the
-                // dictionary.
-                messageDico[pollingModbusMessage.portId] = tempModbusMessage;
-                responseReceivedDico[pollingModbusMessage.portId].Set();
-            }
+                // A poll longer than the 3-byte header carries the answer to the held request. A
+                // header-only poll carries none.
+                if (pollingModbusMessage.Request != null && pollingModbusMessage.Request.Length > MODBUS_REQUEST_HEADER_SIZE
+                    && messageDico.ContainsKey(pollingModbusMessage.portId)
+                    && responseReceivedDico.ContainsKey(pollingModbusMessage.portId))
+                {
+                    var tempModbusMessage = messageDico[pollingModbusMessage.portId];
+                    // The request is cleared so that this poll and later ones reply with an empty
+                    // wrapper instead of sending the request again.
+                    tempModbusMessage.Request = null;
+                    tempModbusMessage.Response = Decapsulate(pollingModbusMessage.Request);
+                    // ModbusMessage is a struct, so the changed copy must be written back to the
+                    // dictionary.
+                    messageDico[pollingModbusMessage.portId] = tempModbusMessage;
+                    responseReceivedDico[pollingModbusMessage.portId].Set();
+                }
 
-            // The reply always starts with the 3-byte header. With nothing held for the port, it
-            // is the header only.
-            if (messageDico.ContainsKey(pollingModbusMessage.portId))
-                pollingModbusMessage.Response = Encapsulate(messageDico[pollingModbusMessage.portId].Request);
-            else
-            {
-                pollingModbusMessage.Response = Encapsulate(null);
+                // The reply always starts with the 3-byte header. With nothing held for the port, it
+                // is the header only.
+                if (messageDico.ContainsKey(pollingModbusMessage.portId))
+                    pollingModbusMessage.Response = Encapsulate(messageDico[pollingModbusMessage.portId].Request);
+                else
+                {
+                    pollingModbusMessage.Response = Encapsulate(null);
+                }
             }
         }
 
@@ -95,37 +98,49 @@ namespace ModbusProtocol.ModbusServices.Polling
         {
             bool waitResponse = false;
 
-            if (!lockDico.ContainsKey(modbusMessage.portId))
+            object lockObj;
+            lock (lockDico)
             {
-                lockDico.Add(modbusMessage.portId, new object());
-            }
+                if (!lockDico.ContainsKey(modbusMessage.portId))
+                {
+                    lockDico.Add(modbusMessage.portId, new object());
+                }
 
-            var lockObj = lockDico[modbusMessage.portId];
+                lockObj = lockDico[modbusMessage.portId];
+            }
 
             lock (lockObj)
             {
-
-                if (messageDico.ContainsKey(modbusMessage.portId))
+                ManualResetEvent waitEvent;
+                lock (lockDico)
                 {
-                    messageDico[modbusMessage.portId] = modbusMessage;
-                }
-                else
-                {
-                    messageDico.Add(modbusMessage.portId, modbusMessage);
-                    ManualResetEvent responseEvent = new ManualResetEvent(false);
-                    responseReceivedDico.Add(modbusMessage.portId, responseEvent);
+                    if (messageDico.ContainsKey(modbusMessage.portId))
+                    {
+                        messageDico[modbusMessage.portId] = modbusMessage;
+                    }
+                    else
+                    {
+                        messageDico.Add(modbusMessage.portId, modbusMessage);
+                        ManualResetEvent responseEvent = new ManualResetEvent(false);
+                        responseReceivedDico.Add(modbusMessage.portId, responseEvent);
+                    }
+                    waitEvent = responseReceivedDico[modbusMessage.portId];
+                    waitEvent.Reset();
                 }
                 // The wait is inside the per-port lock, so a second caller on the same port waits
                 // until this exchange ends.
-                waitResponse = responseReceivedDico[modbusMessage.portId].WaitOne(TIME_OUT, false);
-                modbusMessage = messageDico[modbusMessage.portId];
-                // The caller gets the stored Response; the stored copy is then cleared so the next
-                // caller cannot receive this answer.
-                var tempModbusMessage = messageDico[modbusMessage.portId];
-                tempModbusMessage.Response = null;
-                messageDico[modbusMessage.portId] = tempModbusMessage;
-                // The reset makes the next request on this port wait for a fresh answer.
-                responseReceivedDico[modbusMessage.portId].Reset();
+                waitResponse = waitEvent.WaitOne(TIME_OUT, false);
+                lock (lockDico)
+                {
+                    modbusMessage = messageDico[modbusMessage.portId];
+                    // The caller gets the stored Response; the stored copy is then cleared so the next
+                    // caller cannot receive this answer.
+                    var tempModbusMessage = messageDico[modbusMessage.portId];
+                    tempModbusMessage.Response = null;
+                    messageDico[modbusMessage.portId] = tempModbusMessage;
+                    // The reset makes the next request on this port wait for a fresh answer.
+                    responseReceivedDico[modbusMessage.portId].Reset();
+                }
             }
 
             return waitResponse;

@@ -84,9 +84,9 @@ namespace SoMoveFlexNetWrapper.Services.Security
                     {
                         // When the policy does not require chain trust, passing the two checks
                         // above is enough and no chain is built.
-                        bool shouldRequireChainTrust = !this.policy.RequireChainTrust;
+                        bool skipChainTrust = !this.policy.RequireChainTrust;
 
-                        if (shouldRequireChainTrust)
+                        if (skipChainTrust)
                         {
                             result.IsValid = true;
                             result.DiagnosticMessages.Add("Chain validation disabled (signature-only mode).");

@@ -61,7 +61,7 @@ namespace Org.Zallanex.FWLib
             {
                 // Reads only the ContentInfo contentType OID. Any parse failure is reported
                 // uniformly as CryptographicException.
-                Asn1Reader ci = new Asn1Reader(cmsdata as byte[]);
+                Asn1Reader ci = new Asn1Reader(cmsdata);
                 ci.MoveNext();
                 ciOid = new Asn1ObjectIdentifier(ci).Value;
             }
@@ -75,7 +75,7 @@ namespace Org.Zallanex.FWLib
             {
                 try
                 {
-                    cms = new DefaultSignedPkcs7(cmsdata as byte[]);
+                    cms = new DefaultSignedPkcs7(cmsdata);
                 }
                 catch (Exception)
                 {
@@ -257,7 +257,7 @@ namespace Org.Zallanex.FWLib
             try
             {
                 // Parses without any signature or chain verification.
-                return new DefaultSignedPkcs7(cmsdata as byte[]).Certificates;
+                return new DefaultSignedPkcs7(cmsdata).Certificates;
             }
             catch (Exception)
             {

@@ -132,7 +132,7 @@ namespace Examples
             }
             form.FormClosing += (s, e) =>
             {
-                var log = (ListView)monitor.Controls[0].Controls.OfType<ListView>().Single();
+                var log = monitor.Controls[0].Controls.OfType<ListView>().Single();
                 foreach (ListViewItem item in log.Items)
                     Console.WriteLine(string.Join(" | ", item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(i => i.Text)));
             };

@@ -27,7 +27,7 @@ namespace Org.Zallanex.FWLib
             // version
             Asn1Reader asn = new Asn1Reader(cms.Content);
             asn.MoveNextAndExpectTags(2);
-            BigInteger version = (BigInteger)new Asn1Integer(asn).Value;
+            BigInteger version = new Asn1Integer(asn).Value;
 
             // id-ct-TSTInfo
             asn.MoveNextAndExpectTags(6);
@@ -51,7 +51,7 @@ namespace Org.Zallanex.FWLib
             // genTime
             asn.MoveNextAndExpectTags(24);
             // Local time keeps the result comparable with DateTime.Now in RFC5652Checker.
-            DateTime datetst = ((Asn1GeneralizedTime)new Asn1GeneralizedTime(asn)).Value.ToLocalTime();
+            DateTime datetst = new Asn1GeneralizedTime(asn).Value.ToLocalTime();
             return datetst;
         }
     }

@@ -122,7 +122,7 @@ namespace Org.Zallanex.FWLib
                             break;
                         case InputDataType.Hash:
                             //Assuming le length of RAW data is the same as the expected digest
-                            if ((int)(hashalgo.HashSize / 8) != data.Length) { throw new System.Security.SecurityException("Size of the hash missmatched size expected by algoithm"); }
+                            if (hashalgo.HashSize / 8 != data.Length) { throw new System.Security.SecurityException("Size of the hash missmatched size expected by algoithm"); }
                             hash = new Byte[data.Length];
                             if (data.Read(hash, 0, (int)data.Length) != data.Length)
                             {

@@ -133,7 +133,7 @@ namespace FileManagerProtocol
             frame[CLIENTID_ID + 1] = Utilities.GetLeastSignificantByte(currentMessage.fmp_header.u16ClientId);
             frame[SEQ_ID] = currentMessage.fmp_header.u08SeqId;
             frame[ACK_ID] = currentMessage.fmp_header.u08AckId;
-            byte u08Code = (byte)(currentMessage.fmp_header.u08Code);
+            byte u08Code = currentMessage.fmp_header.u08Code;
             if (currentMessage.fmp_header.isResponse)
             {
                 u08Code |= 0x80;

@@ -64,7 +64,7 @@ namespace FileManagerProtocol
 	
                 byte[] pdata = new byte[Convert.ToInt16(data.Length-1)];
 
-                Array.Copy(data, 1, pdata, 0, (int) (data.Length-1));
+                Array.Copy(data, 1, pdata, 0, data.Length-1);
 
                 // The hex round trip maps each byte to one char of the same value. The NUL sent by
                 // the encoder stays as a trailing '\0' in path.

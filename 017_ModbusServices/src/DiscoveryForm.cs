@@ -243,12 +243,12 @@ namespace ModbusServices
             }
             else
             {
-                ((ATVDevice)m_devicesDictionary[e.Item.SubItems[4].Text]).LocalizeProduct(0);
-                if(((ATVDevice)m_devicesDictionary[e.Item.SubItems[4].Text]).Locate.Equals("Turn OFF"))
+                m_devicesDictionary[e.Item.SubItems[4].Text].LocalizeProduct(0);
+                if(m_devicesDictionary[e.Item.SubItems[4].Text].Locate.Equals("Turn OFF"))
                     objectListViewDevices.Items[e.RowIndex].SubItems[0].BackColor = Color.Orange;
                 else
                     objectListViewDevices.Items[e.RowIndex].SubItems[0].BackColor = Color.White;
-                objectListViewDevices.Items[e.RowIndex].SubItems[0].Text = ((ATVDevice)m_devicesDictionary[e.Item.SubItems[4].Text]).Locate;
+                objectListViewDevices.Items[e.RowIndex].SubItems[0].Text = m_devicesDictionary[e.Item.SubItems[4].Text].Locate;
             }
             // Repainting runs FormatRow, which reapplies the label and colour from
             // m_devicesDictionary.

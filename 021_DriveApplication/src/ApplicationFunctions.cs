@@ -542,7 +542,7 @@ namespace DriveApplication
                             {
                                 for (int i = 0; i < paramList.Count; i++)
                                 {
-                                    paramValues.Add(paramList[i], new DriveParam { result = readParamsServiceResult.paramsResult[i].result, value = (object)readParamsServiceResult.paramsResult[i].value, type = readParamsServiceResult.paramsResult[i].type });
+                                    paramValues.Add(paramList[i], new DriveParam { result = readParamsServiceResult.paramsResult[i].result, value = readParamsServiceResult.paramsResult[i].value, type = readParamsServiceResult.paramsResult[i].type });
                                 }
                             }
                             else

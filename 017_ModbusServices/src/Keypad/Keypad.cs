@@ -236,7 +236,7 @@ namespace ModbusServices.Keypad
                 int index = 0;
                 // The caller gets the raw reply as boxed bytes. The structs decoded below are not
                 // returned.
-                tabRead = System.Array.ConvertAll<byte, object>(response, x => (object)x);
+                tabRead = System.Array.ConvertAll<byte, object>(response, x => x);
                 MdbHeader mdbRequest = Structure.DeserializeStruct<MdbHeader>(response, index);
                 // Skips the two header bytes, slave address and function code, so index points at
                 // the sub-code.

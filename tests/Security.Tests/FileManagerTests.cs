@@ -219,6 +219,12 @@ namespace Security.Tests
             Assert.NotEqual(0, first);
             Negotiate();
             Assert.NotEqual(first, clientId);
+
+            byte[] data = null;
+            ProtocolSerializer.EncodeNegotiateMessageData(0x0200, 1006, 30000, 1039, ref data);
+            reply = Send(FUNCTION_CODE.NEGOTIATE, 0, 0, data);
+            Assert.True(reply.fmp_header.isError);
+            Assert.Equal(0x8182, reply.fmp_header.u16Error);
         }
 
         [Fact]

@@ -225,7 +225,7 @@ namespace FileManager.FileManagerRemote.RemoteClient
                 u16ErrorCode = (ushort)CmdResultCode.CMD_NO_ERR;
             }
 
-            return true;
+            return isResultOk;
         }
 
         private void OnClientTimerElapsed(Server_Client client)

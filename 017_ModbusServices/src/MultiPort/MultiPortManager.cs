@@ -142,7 +142,11 @@ namespace MultiPort
         public void deleteAllPorts()
         {
             // All parallel lists and the registered file systems are cleared together to keep
-            // indices aligned. No port is closed here.
+            // indices aligned, once each connected device is disconnected and its port closed.
+            for (int i = 0; i < portCount; i++)
+            {
+                disconnectdevice(i);
+            }
             comPortManagerList.Clear();
             serialPortManagerList.Clear();
             remoteClientList.Clear();
@@ -363,6 +367,8 @@ namespace MultiPort
 
 
             reportStatus(deviceId, "Downloading", portState.Downloading);
+            // An error from an earlier run is cleared, so this run alone decides the completion.
+            deviceStates[deviceId] = portState.Open;
             for (int i = 0; i < data.Count && i < files.Count; i++)
             {
                 // For deviceId 1 and file "a.bin", the path is "Keypad1:\\a.bin", which is the

@@ -283,7 +283,7 @@ namespace ModbusServices.PortsContainer
             {
                 found = true;
                 var info = (List<string[]>)responseValues[5];
-                this.toolStripStatusLabel3.Text = "Ref : " + info[1][1];
+                SetStatus(this.toolStripStatusLabel3, "Ref : " + info[1][1]);
             }
             if (found)
             {
@@ -295,9 +295,9 @@ namespace ModbusServices.PortsContainer
                     // missing from the table is shown as its decimal value.
                     var hmis = ushort.Parse(responseValues[0].ToString(), System.Globalization.NumberStyles.HexNumber);
                     if (HMISEnum.ContainsKey(hmis))
-                        this.toolStripStatusLabel4.Text = " | HMI : " + HMISEnum[hmis];
+                        SetStatus(this.toolStripStatusLabel4, " | HMI : " + HMISEnum[hmis]);
                     else
-                        this.toolStripStatusLabel4.Text = " | HMI : " + hmis;
+                        SetStatus(this.toolStripStatusLabel4, " | HMI : " + hmis);
                 }
                 paramValues = new object[] { (byte)address, (ushort)7121, 1 };
                 responseValues = ReadParameter.ProcessReadRequest(paramValues);
@@ -305,12 +305,24 @@ namespace ModbusServices.PortsContainer
                 {
                     var lft = ushort.Parse(responseValues[0].ToString(), System.Globalization.NumberStyles.HexNumber);
                     if (LFTEnum.ContainsKey(lft))
-                        this.toolStripStatusLabel5.Text = " | Last Fault : " + LFTEnum[lft];
+                        SetStatus(this.toolStripStatusLabel5, " | Last Fault : " + LFTEnum[lft]);
                     else
-                        this.toolStripStatusLabel5.Text = " | Last Fault : " + lft;
+                        SetStatus(this.toolStripStatusLabel5, " | Last Fault : " + lft);
                 }
             }
             return found;
+        }
+
+        /// <summary>
+        /// Test Connection and Factory Settings run DiscoverNewServer off the UI thread, so there
+        /// the label is set through the status strip's thread.
+        /// </summary>
+        private void SetStatus(System.Windows.Forms.ToolStripStatusLabel label, string text)
+        {
+            if (this.statusStrip1.InvokeRequired)
+                this.statusStrip1.BeginInvoke(new EventHandler(delegate { label.Text = text; }));
+            else
+                label.Text = text;
         }
 
         private void IdentifyDevice()
@@ -365,7 +377,7 @@ namespace ModbusServices.PortsContainer
                         {
                             case "E": serialPreferences[1] = "Even"; break;
                             case "O": serialPreferences[1] = "Odd"; break;
-                            case "N": serialPreferences[1] = "No parity"; break;
+                            case "N": serialPreferences[1] = "None"; break;
                         }
 
                         switch (userPrefsComm.SerialCommPreferences.StopBits)
